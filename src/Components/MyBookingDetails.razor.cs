@@ -5,8 +5,6 @@ using Blazored.LocalStorage;
 using BlazorLocalizerService.Interfaces;
 using CDS.CommonClasses.Data;
 using CDS.CommonClasses.Enums;
-using CDS.CommonClasses.ExtensionMethods;
-using CDS.CommonClasses.RequestModels;
 using EasyQBlazor.Components.Base;
 using EasyQBlazor.ExtensionMethods;
 using EasyQBlazor.Interfaces;

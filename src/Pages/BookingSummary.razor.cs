@@ -1,8 +1,8 @@
 using Blazored.LocalStorage;
 using BlazorLocalizerService.Interfaces;
-using FENVAVEL.CommonClasses.Data;
-using FENVAVEL.CommonClasses.Enums;
-using FENVAVELBooking.Api.Dto.Booking;
+using CDS.CommonClasses.Data;
+using CDS.CommonClasses.Enums;
+using CDSBooking.Api.Dto.Booking;
 using EasyQBlazor.Components;
 using EasyQBlazor.Components.Pridatro;
 using EasyQBlazor.Components.Booking;
@@ -312,7 +312,7 @@ namespace EasyQBlazor.Pages
         /// The enabled-fields setting comes from shared state, and its Value is searched for field
         /// names as plain text.
         /// </summary>
-        public FENVAVELMainframeSetting _enabledBookingFields
+        public CDSMainframeSetting _enabledBookingFields
         {
             get
             {

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Blazored.LocalStorage;
 using BlazorLocalizerService.Interfaces;
-using FENVAVEL.CommonClasses.Data;
+using CDS.CommonClasses.Data;
 using EasyQBlazor.Components;
 using EasyQBlazor.Components.Pridatro;
 using EasyQBlazor.Components.Base;

@@ -1,4 +1,3 @@
-using CDSBooking.Api.Dto;
 using EasyQBlazor.Components;
 using EasyQBlazor.Components.Booking;
 using EasyQBlazor.Interfaces;
@@ -10,9 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
 using EasyQBlazor.Components.BranchAction;
 using EasyQBlazor.Models;
-using Syncfusion.Blazor.Popups;
 using BlazorLocalizerService.Interfaces;
-using EasyQBlazor.Tools;
 using Blazored.LocalStorage;
 
 namespace EasyQBlazor.Pages

@@ -2,7 +2,6 @@ using CDS.CommonClasses.Data;
 using CDS.CommonClasses.Enums;
 using CDSBooking.Api.Dto;
 using CDSBooking.Api.Dto.Eticket;
-using CDSBooking.Api.Dto.VirtualQueue.BranchAction;
 using EasyQBlazor.Components;
 using EasyQBlazor.Components.Booking;
 using EasyQBlazor.Components.Eticket;
@@ -15,9 +14,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
 using Syncfusion.Blazor.Notifications;
-using Syncfusion.Blazor.Popups;
 using BlazorLocalizerService.Interfaces;
-using EasyQBlazor.Tools;
 using Blazored.LocalStorage;
 
 namespace EasyQBlazor.Pages

@@ -5,7 +5,7 @@ using EasyQBlazor.Interfaces;
 namespace EasyQBlazor.Validators;
 
 /// <summary>
-/// Data-annotation check for the booking phone number; it only applies when PHONENUMBER is listed
+/// Data-annotation check for the booking phone number; it only applies when PhoneNumber is listed
 /// in the enabled booking fields setting.
 /// </summary>
 public class BookingPhoneNumber : ValidationAttribute 
@@ -15,7 +15,7 @@ public class BookingPhoneNumber : ValidationAttribute
         var stateService = (IStateService)validationContext.GetService(typeof(IStateService));
         // A disabled field always passes, so a value that would fail the phone check is still
         // accepted.
-        if (!stateService.EnabledBookingFields.Value.Contains(BookingFields.PHONENUMBER.ToString()))
+        if (!stateService.EnabledBookingFields.Value.Contains(BookingFields.PhoneNumber.ToString()))
             return ValidationResult.Success;
 
         var validationService = (IValidationService)validationContext.GetService(typeof(IValidationService));

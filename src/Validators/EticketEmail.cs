@@ -5,7 +5,7 @@ using EasyQBlazor.Interfaces;
 namespace EasyQBlazor.Validators;
 
 /// <summary>
-/// Email check for e-tickets, gated on EMAIL in the enabled e-ticket fields setting rather than the
+/// Email check for e-tickets, gated on EmailAddress in the enabled e-ticket fields setting rather than the
 /// booking one.
 /// </summary>
 public class EticketEmail: ValidationAttribute
@@ -14,7 +14,7 @@ public class EticketEmail: ValidationAttribute
     {
         var stateService = (IStateService)validationContext.GetService(typeof(IStateService));
         // When e-ticket email is switched off, any value passes.
-        if (!stateService.EnabledEticketFields.Value.Contains(BookingFields.EMAIL.ToString()))
+        if (!stateService.EnabledEticketFields.Value.Contains(BookingFields.EmailAddress.ToString()))
             return ValidationResult.Success;
 
         var validationService = (IValidationService)validationContext.GetService(typeof(IValidationService));

@@ -14,7 +14,7 @@ public class EticketPhoneNumber: ValidationAttribute
     {
         var stateService = (IStateService)validationContext.GetService(typeof(IStateService));
         // A disabled field always passes.
-        if (!stateService.EnabledEticketFields.Value.Contains(BookingFields.PHONENUMBER.ToString()))
+        if (!stateService.EnabledEticketFields.Value.Contains(BookingFields.PhoneNumber.ToString()))
             return ValidationResult.Success;
 
         var validationService = (IValidationService)validationContext.GetService(typeof(IValidationService));

@@ -1,6 +1,5 @@
 using Blazored.LocalStorage;
 using BlazorLocalizerService.Interfaces;
-using FENVAVELBooking.Api.Dto;
 using EasyQBlazor.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;

@@ -1,4 +1,4 @@
-using FENVAVELBooking.Api.Dto.Booking;
+using CDSBooking.Api.Dto.Booking;
 using EasyQBlazor.Components.Base;
 using Microsoft.AspNetCore.Components;
 

@@ -1,4 +1,4 @@
-using FENVAVELBooking.Api.Dto;
+using CDSBooking.Api.Dto;
 using EasyQBlazor.Components.Base;
 using Microsoft.AspNetCore.Components;
 

@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Blazored.LocalStorage;
 using BlazorLocalizerService.Interfaces;
-using FENVAVELBooking.Api.Dto.Eticket;
+using CDSBooking.Api.Dto.Eticket;
 using EasyQBlazor.Components.Base;
 using EasyQBlazor.Interfaces;
 using Microsoft.AspNetCore.Components;

@@ -1,9 +1,8 @@
 using System.Linq.Expressions;
 using System.Text.Json;
-using FENVAVEL.CommonClasses.Data;
-using FENVAVELBooking.Api.Dto;
-using FENVAVELBooking.Api.Dto.Booking;
-using FENVAVELBooking.Api.Dto.Warehouse;
+using CDS.CommonClasses.Data;
+using CDSBooking.Api.Dto;
+using CDSBooking.Api.Dto.Booking;
 using EasyQBlazor.Components.Base;
 using EasyQBlazor.Components.Booking;
 using EasyQBlazor.Enums;
@@ -38,7 +37,7 @@ public class PridatroBooking : BaseComponent
     /// This throws if there is no setting with Id 71. Its Value is passed as the uploader's
     /// AllowedExtensions.
     /// </summary>
-    private FENVAVELMainframeSetting _allowedFileTypes => _stateService.Settings.First(x => x.Id == 71);
+    private CDSMainframeSetting _allowedFileTypes => _stateService.Settings.First(x => x.Id == 71);
     private string _goodsText => !_isGoodsSelected ? _translate["Goods Group"] : _bookingModel.GoodsText!;
 
     private string _dateText => !_isDateSelected

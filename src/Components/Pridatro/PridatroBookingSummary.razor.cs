@@ -1,9 +1,9 @@
 using System.Linq.Expressions;
 using BlazorLocalizerService.Interfaces;
 using Blazored.LocalStorage;
-using FENVAVEL.CommonClasses.Data;
-using FENVAVELBooking.Api.Dto.Booking;
-using FENVAVELBooking.Api.Dto.Warehouse;
+using CDS.CommonClasses.Data;
+using CDSBooking.Api.Dto.Booking;
+using CDSBooking.Api.Dto.Warehouse;
 using EasyQBlazor.Components.Base;
 using EasyQBlazor.Components.Booking;
 using EasyQBlazor.Enums;

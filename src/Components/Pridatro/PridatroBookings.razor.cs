@@ -1,6 +1,6 @@
 using BlazorLocalizerService.Interfaces;
 using Blazored.LocalStorage;
-using FENVAVEL.CommonClasses.Data;
+using CDS.CommonClasses.Data;
 using EasyQBlazor.Components.Base;
 using EasyQBlazor.Interfaces;
 using Microsoft.AspNetCore.Components;

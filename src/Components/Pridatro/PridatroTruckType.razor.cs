@@ -1,16 +1,13 @@
 using BlazorLocalizerService.Interfaces;
 using EasyQBlazor.Components.Base;
-using EasyQBlazor.Constants;
 using EasyQBlazor.Interfaces;
 using EasyQBlazor.Models;
-using EasyQBlazor.Pages.Common;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
 using System;
-using Syncfusion.Blazor.Notifications;
 using System.Resources;
 using System.Threading.Tasks;
 using Blazored.LocalStorage;

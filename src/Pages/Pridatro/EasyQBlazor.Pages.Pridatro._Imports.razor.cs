@@ -4,27 +4,15 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using EasyQBlazor.Shared;
-using CDS.CommonClasses.Data;
-using EasyQBlazor.ExcelReader;
-using CDS.CommonClasses.Dto;
 using System.Dynamic;
-using EasyQBlazor.Enums;
 using Microsoft.Extensions.Configuration;
-using BlazorLocalizerService.Interfaces;
 using EasyQBlazor.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using EasyQBlazor.Models;
-using Caltetor.EtMEquip.Data.WarehouseAndPo;
-using OpenXmlPowerTools;
-using TheArtOfDev.HtmlRenderer.PdfSharp;
-using WarehouseAndPo = Caltetor.EtMEquip.Data.WarehouseAndPo;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.JSInterop;
-using DocumentFormat.OpenXml.Presentation;
 using Console = System.Console;
 using System.ComponentModel.DataAnnotations;
 using System;
-using Microsoft.IdentityModel.Tokens;
 
 namespace EasyQBlazor.Pages.Pridatro;
 

@@ -2,24 +2,17 @@ using CDS.CommonClasses.Data;
 using CDSBooking.Api.Dto;
 using EasyQBlazor.Components;
 using EasyQBlazor.Components.Base;
-using Syncfusion.Blazor.Calendars;
-using Syncfusion.Blazor.Inputs;
 using EasyQBlazor.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
-using Syncfusion.Blazor.Navigations;
 using Console = System.Console;
-using CDS.CommonClasses.Dto;
 using EasyQBlazor.Enums;
 using EasyQBlazor.Models;
-using DocumentFormat.OpenXml.Presentation;
 using System.Web;
-using DocumentFormat.OpenXml.Math;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop.Infrastructure;
 using EasyQBlazor.Components.Pridatro;
-using Syncfusion.Blazor.Graphs;
 
 namespace EasyQBlazor.Pages.Pridatro
 {

@@ -1,0 +1,10 @@
+namespace EasyQBlazor.Enums;
+
+public enum BottomPopupType
+{
+    Service,
+    Clerk,
+    Date,
+    Time,
+    Special
+}

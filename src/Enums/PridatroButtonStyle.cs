@@ -1,0 +1,7 @@
+namespace EasyQBlazor.Enums;
+
+public enum PridatroButtonStyle
+{
+    LightBlue,
+    White
+}

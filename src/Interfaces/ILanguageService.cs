@@ -1,0 +1,6 @@
+namespace EasyQBlazor.Interfaces;
+
+public interface ILanguageService
+{
+    Task Init();
+}

@@ -1,0 +1,6 @@
+namespace EasyQBlazor.Models;
+
+public class PridatroBookingDeliveryNotes
+{
+    public List<PridatroBookingDeliveryNote> DeliveryNotes { get; set; } = new();
+}
