@@ -7,9 +7,10 @@ cd "$(dirname "$0")"
 if [ "${1:-}" = pridatro ]; then environment=Pridatro; url=http://127.0.0.1:5201; page=premises
 else environment=Development; url=http://127.0.0.1:5200; page=
 fi
-dotnet build EasyQBlazor.slnx
+# The WebAssembly app takes its environment (and so appsettings.{environment}.json) from the build.
+dotnet build EasyQBlazor.slnx -p:WasmApplicationEnvironmentName=$environment
 dotnet run --no-build --project stubs/BookingServer &
 server=$!
 trap 'kill $server' EXIT
 echo "Open $url/$page"
-ASPNETCORE_ENVIRONMENT=$environment dotnet run --no-build --project src --urls $url
+dotnet run --no-build --project src --urls $url

@@ -15,7 +15,7 @@ public class BookingModel
     public int LanguageId { get; set; }
     public int ServiceId { get; set; }
     public string ServiceName { get; set; }
-    public Service SelectedService { get; set; }
+    public Service SelectedService { get; set; } = new();
     public int ClerkId { get; set; }
     public string ClerkName { get; set; }
     public DateTime Date { get; set; }

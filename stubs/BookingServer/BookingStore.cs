@@ -226,6 +226,8 @@ public class BookingStore
                     }
                 };
                 Bookings.Add(stored);
+                // Stands in for the e-mail that carries the visitor's link to the bookings page.
+                Console.WriteLine($"Booking {stored.Data.BookingCode} (id {stored.Data.Id}) to {r.EmailAddress}: bookings/{stored.Data.ClientId}");
             }
             var m = stored.Data;
             stored.ClerkId = r.ClerkId;
