@@ -136,8 +136,8 @@ namespace EasyQBlazor.Pages
             {
                 builder.OpenComponent<PridatroBookings>(30);
                 builder.AddAttribute(31, "MyBookings", _myBookings);
-                // The alternative view receives the reload delegate and triggers refreshes itself.
-                builder.AddAttribute(32, "GetBookings", (Func<Task>)GetBookingsForClient);
+                // The alternative view receives the reload delegate; the page redraws with the reloaded list.
+                builder.AddAttribute(32, "GetBookings", (Func<Task>)(async () => { await GetBookingsForClient(); StateHasChanged(); }));
                 builder.CloseComponent();
             }
         }

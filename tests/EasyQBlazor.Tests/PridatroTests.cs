@@ -5,7 +5,6 @@ using CDS.CommonClasses.Data;
 using CDSBooking.Api.Dto.Booking;
 using CDSBooking.Api.Dto.Warehouse;
 using EasyQBlazor.Components.Pridatro;
-using EasyQBlazor.Interfaces;
 using EasyQBlazor.Pages;
 using EasyQBlazor.Pages.Pridatro;
 using Microsoft.AspNetCore.Components;
@@ -28,11 +27,11 @@ public class PridatroTests
         var cut = ctx.Render<Premises>();
         cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".branchCard").Count), Wait);
         Assert.Contains("North Depot", cut.FindAll(".branchCard")[2].TextContent);
-        cut.FindAll(".branchCard")[2].Click();
+        await Click(cut, () => cut.FindAll(".branchCard")[2]);
         Assert.EndsWith("/booking/3", Uri(ctx));
 
-        await cut.FindAll(".language-button").Single(b => b.TextContent == "DE").ClickAsync(new MouseEventArgs());
-        await cut.Find(".pridatroButtonWhite").ClickAsync(new MouseEventArgs());
+        await Press(cut, "DE");
+        await Click(cut, () => cut.Find(".pridatroButtonWhite"));
         var call = Assert.Single(ctx.JSInterop.Invocations["saveAsFile"]);
         var pdf = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "wwwroot", "privacypolicy", "de.pdf"));
         Assert.Equal(["Datenschutzhinweis.pdf", Convert.ToBase64String(pdf)], call.Arguments.Take(2));
@@ -42,25 +41,24 @@ public class PridatroTests
     public async Task Booking_is_saved_with_its_data_and_delivery_notes()
     {
         using var ctx = new AppTestContext(pridatro: true);
-        var cut = Open(ctx);
-        Type(cut, "Truck Plate Number*", "ABC-123");
-        Type(cut, "Trailer Plate Number", "TRL-9");
-        Type(cut, "E-mail", "driver@example.org");
-        cut.Find("input.pridatroCheckbox").Change(true);
-        Type(cut, "Palette Number*", "12");
-        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("note one", "n1.pdf"),
-            InputFileContent.CreateFromText("note two!", "n2.pdf"));
+        var cut = ctx.Render<BookingPage>(p => p.Add(x => x.Id, 3));
+        await Fill(cut, "Truck Plate Number*", "ABC-123");
+        await Fill(cut, "Trailer Plate Number", "TRL-9");
+        await Fill(cut, "E-mail", "driver@example.org");
+        await cut.InvokeAsync(() => cut.Find("input.pridatroCheckbox").ChangeAsync(new ChangeEventArgs { Value = true }));
+        await Fill(cut, "Palette Number*", "12");
+        await cut.InvokeAsync(() => cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("note one", "n1.pdf"),
+            InputFileContent.CreateFromText("note two!", "n2.pdf")));
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll(".e-upload-file-list").Count), Wait);
-        Type(cut, "Order Number*", "PO-1");
-        Button(cut, "Add Order Number").Click();
-        cut.FindAll("input[placeholder='Order Number*']")[1].Input("PO-2");
+        await Fill(cut, "Order Number*", "PO-1");
+        await Press(cut, "Add Order Number");
+        await Fill(cut, "Order Number*", "PO-2", 1);
         await ChooseBookingData(ctx, cut);
         var when = Selects(cut)[1].TextContent + " " + Selects(cut)[2].TextContent;
 
-        await Button(cut, "Next").ClickAsync(new MouseEventArgs());
+        await Press(cut, "Next");
         Assert.EndsWith("/booking-summary", Uri(ctx));
-        var summary = ctx.Render<BookingSummary>();
-        await Button(summary, "Book the date").ClickAsync(new MouseEventArgs());
+        await Press(ctx.Render<BookingSummary>(), "Book the date");
 
         var booking = Assert.Single(ctx.Store.Bookings).Data;
         Assert.Equal((3, 6, "driver@example.org", when), (booking.BranchId, booking.ServiceId, booking.Email,
@@ -84,20 +82,20 @@ public class PridatroTests
         Assert.Equal(["Goods delivery", seeded.BookingTime?.ToString("yyyy. MM. dd."), seeded.BookingTime?.ToString("HH:mm"), "Trailer Truck"],
             Selects(cut).Select(b => b.TextContent));
 
-        Field(cut, "Truck Plate Number*").Input("XYZ-7");
-        await Button(cut, "Next").ClickAsync(new MouseEventArgs());
-        await Button(ctx.Render<BookingSummary>(), "Book the date").ClickAsync(new MouseEventArgs());
+        await Fill(cut, "Truck Plate Number*", "XYZ-7");
+        await Press(cut, "Next");
+        await Press(ctx.Render<BookingSummary>(), "Book the date");
         Assert.Equal(seeded.Id, Assert.Single(ctx.Store.Bookings).Data.Id);
         Assert.Equal("XYZ-7", ctx.Store.BookingData[seeded.Id].PlateNumber1);
 
-        cut.Find(".backButtonWrapper").Click();
+        await Click(cut, () => cut.Find(".backButtonWrapper"));
         Assert.EndsWith("/booking-summary", Uri(ctx));
-        await Button(Dialog(cut, "Leave without saving"), "Yes").ClickAsync(new MouseEventArgs());
+        await Click(cut, () => Button(Dialog(cut, "Leave without saving"), "Yes"));
         Assert.EndsWith("/premises", Uri(ctx));
 
-        Button(cut, "Delete").Click();
+        await Press(cut, "Delete");
         Assert.Single(ctx.Store.Bookings);
-        await Button(Dialog(cut, "Are you sure you want to delete your booking?"), "Yes").ClickAsync(new MouseEventArgs());
+        await Click(cut, () => Button(Dialog(cut, "Are you sure you want to delete your booking?"), "Yes"));
         Assert.Empty(ctx.Store.Bookings);
         Assert.NotNull(Dialog(cut, "Booking successfully deleted"));
     }
@@ -112,9 +110,9 @@ public class PridatroTests
         cut.WaitForAssertion(() => Assert.Equal(2, cut.FindComponents<PridatroMyBookingDetails>().Count), Wait);
 
         var card = cut.FindComponents<PridatroMyBookingDetails>().Single(c => c.Instance.Model.Id == first.Id);
-        Button(card, "Delete").Click();
+        await Press(card, "Delete");
         Assert.Equal(2, ctx.Store.Bookings.Count);
-        await Button(Dialog(card, "Are you sure you want to delete your booking?"), "Yes").ClickAsync(new MouseEventArgs());
+        await Click(card, () => Button(Dialog(card, "Are you sure you want to delete your booking?"), "Yes"));
         Assert.Equal(second.Id, Assert.Single(ctx.Store.Bookings).Data.Id);
         cut.WaitForAssertion(() => Assert.Equal(second.BookingCode,
             Assert.Single(cut.FindComponents<PridatroMyBookingDetails>()).Instance.Model.BookingCode), Wait);
@@ -124,83 +122,79 @@ public class PridatroTests
     public async Task Empty_order_number_blocks_the_summary()
     {
         using var ctx = new AppTestContext(pridatro: true);
-        var cut = Open(ctx);
-        Type(cut, "Truck Plate Number*", "ABC-123");
-        Type(cut, "Palette Number*", "3");
-        Type(cut, "Order Number*", "PO-1");
-        Button(cut, "Add Order Number").Click();
+        var cut = ctx.Render<BookingPage>(p => p.Add(x => x.Id, 3));
+        await Fill(cut, "Truck Plate Number*", "ABC-123");
+        await Fill(cut, "Palette Number*", "3");
+        await Fill(cut, "Order Number*", "PO-1");
+        await Press(cut, "Add Order Number");
         await ChooseBookingData(ctx, cut);
         Assert.DoesNotContain("Order number is invalid", cut.Markup);
 
-        await Button(cut, "Next").ClickAsync(new MouseEventArgs());
+        await Press(cut, "Next");
         Assert.DoesNotContain("booking-summary", Uri(ctx));
         Assert.Single(cut.FindAll(".validation-message"), m => m.TextContent == "Order number is invalid");
 
-        cut.FindAll("input[placeholder='Order Number*']")[1].Input("PO-2");
-        await Button(cut, "Next").ClickAsync(new MouseEventArgs());
+        await Fill(cut, "Order Number*", "PO-2", 1);
+        await Press(cut, "Next");
         Assert.EndsWith("/booking-summary", Uri(ctx));
     }
 
     [Fact]
-    public void Removed_delivery_note_leaves_the_others()
+    public async Task Removed_delivery_note_leaves_the_others()
     {
         using var ctx = new AppTestContext(pridatro: true);
-        var cut = Open(ctx);
-        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("a", "n1.pdf"),
-            InputFileContent.CreateFromText("bb", "n2.pdf"), InputFileContent.CreateFromText("ccc", "n3.pdf"));
+        var cut = ctx.Render<BookingPage>(p => p.Add(x => x.Id, 3));
+        await cut.InvokeAsync(() => cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("a", "n1.pdf"),
+            InputFileContent.CreateFromText("bb", "n2.pdf"), InputFileContent.CreateFromText("ccc", "n3.pdf")));
         cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll(".e-upload-file-list").Count), Wait);
-        cut.FindAll(".e-file-remove-btn")[1].Click();
+        await Click(cut, () => cut.FindAll(".e-file-remove-btn")[1]);
 
         var summary = ctx.Render<BookingSummary>();
-        summary.FindAll(".fw-bold.p-2").Single(d => d.TextContent.Contains("Delivery Notes")).Click();
+        await Click(summary, () => summary.FindAll(".fw-bold.p-2").Single(d => d.TextContent.Contains("Delivery Notes")));
         Assert.Equal(["n1.pdf", "n3.pdf"], summary.FindAll(".p-3").Select(d => d.TextContent).Where(t => t.EndsWith(".pdf")));
-    }
-
-    private static IRenderedComponent<BookingPage> Open(AppTestContext ctx)
-    {
-        var cut = ctx.Render<BookingPage>(p => p.Add(x => x.Id, 3));
-        cut.WaitForState(() => !ctx.Services.GetRequiredService<IStateService>().IsLoading, Wait);
-        return cut;
     }
 
     private static string Uri(AppTestContext ctx) => ctx.Services.GetRequiredService<NavigationManager>().Uri;
 
-    private static IElement Field(IRenderedComponent<BookingPage> cut, string placeholder) =>
-        cut.Find($"input[placeholder='{placeholder}']");
-
-    private static void Type(IRenderedComponent<BookingPage> cut, string placeholder, string value) =>
-        Field(cut, placeholder).Input(value);
-
-    private static IElement Button<T>(IRenderedComponent<T> cut, string text) where T : IComponent =>
-        cut.FindAll("button").Single(b => b.TextContent == text);
+    private static IElement Field<T>(IRenderedComponent<T> cut, string placeholder, int index = 0) where T : IComponent =>
+        cut.FindAll($"input[placeholder='{placeholder}']")[index];
 
     private static IElement Button(IElement root, string text) =>
-        root.QuerySelectorAll("button").Single(b => b.TextContent == text);
+        root.QuerySelectorAll("button").Single(b => b.TextContent.Trim() == text);
 
     private static IElement Dialog<T>(IRenderedComponent<T> cut, string text) where T : IComponent =>
         cut.FindAll(".e-dialog").Single(d => d.TextContent.Contains(text));
 
-    private static IReadOnlyList<IElement> Selects(IRenderedComponent<BookingPage> cut) =>
-        cut.FindAll("button.custom-select-button");
+    private static IReadOnlyList<IElement> Selects(IRenderedComponent<BookingPage> cut) => cut.FindAll("button.custom-select-button");
+
+    // Find and act run together on the renderer's dispatcher, so a render of the still-loading page can't stale the element.
+    private static Task Click<T>(IRenderedComponent<T> cut, Func<IElement> find) where T : IComponent =>
+        cut.InvokeAsync(() => find().ClickAsync(new MouseEventArgs()));
+
+    private static Task Press<T>(IRenderedComponent<T> cut, string text) where T : IComponent =>
+        Click(cut, () => cut.FindAll("button").Single(b => b.TextContent.Trim() == text));
+
+    private static Task Fill<T>(IRenderedComponent<T> cut, string placeholder, string value, int index = 0) where T : IComponent =>
+        cut.InvokeAsync(() => Field(cut, placeholder, index).InputAsync(new ChangeEventArgs { Value = value }));
 
     /// <summary>Goods group, first free day, first free time (through the bottom popups) and the trailer truck.</summary>
     private static async Task ChooseBookingData(AppTestContext ctx, IRenderedComponent<BookingPage> cut)
     {
         ctx.SelectedItem = 0;
-        Selects(cut)[0].Click();
+        await Click(cut, () => Selects(cut)[0]);
         cut.WaitForAssertion(() => Assert.Contains("Goods delivery", cut.Find(".bottom-popup .wheel-item").TextContent), Wait);
-        await cut.Find(".bottom-popup .pridatroButton").ClickAsync(new MouseEventArgs());
-        Selects(cut)[1].Click();
+        await Click(cut, () => cut.Find(".bottom-popup .pridatroButton"));
+        await Click(cut, () => Selects(cut)[1]);
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll(".e-day")), Wait);
         if (cut.FindAll(".e-day:not(.e-disabled)").Count == 0)
-            cut.Find(".e-next").Click();
-        cut.FindAll(".e-day:not(.e-disabled)")[0].Click();
-        await cut.Find(".bottom-popup .pridatroButton").ClickAsync(new MouseEventArgs());
-        Selects(cut)[2].Click();
-        await cut.Find(".bottom-popup .pridatroButton").ClickAsync(new MouseEventArgs());
-        Selects(cut)[3].Click();
-        cut.FindAll(".e-dialog .shadow").Single(d => d.TextContent.Trim() == "Trailer Truck").Click();
-        cut.Find(".e-dialog .pridatroButton").Click();
+            await Click(cut, () => cut.Find(".e-next"));
+        await Click(cut, () => cut.FindAll(".e-day:not(.e-disabled)")[0]);
+        await Click(cut, () => cut.Find(".bottom-popup .pridatroButton"));
+        await Click(cut, () => Selects(cut)[2]);
+        await Click(cut, () => cut.Find(".bottom-popup .pridatroButton"));
+        await Click(cut, () => Selects(cut)[3]);
+        await Click(cut, () => cut.FindAll(".e-dialog .shadow").Single(d => d.TextContent.Trim() == "Trailer Truck"));
+        await Click(cut, () => cut.Find(".e-dialog .pridatroButton"));
     }
 
     /// <summary>A stored booking at branch 3 (nth free slot) with its booking data, as a finished booking leaves it.</summary>

@@ -581,7 +581,7 @@ public class PridatroBooking : BaseComponent
             orderNumber.IsDirty = true;
         }
 
-        if (!_bookingModel.OrderNumbers.First().IsValid) return;
+        if (!_bookingModel.OrderNumbers.All(x => x.IsValid)) return;
 
         _navigationManager.NavigateTo("booking-summary");
 
