@@ -163,22 +163,39 @@ internal static class PlainUi
             FirstName = "Jane", LastName = "Doe", EmailAddress = email, PhoneNumber = "+4915112345678"
         }, false);
 
-    /// <summary>Waits until find gives an element and no spinner covers the page, then clicks it on the renderer's thread.</summary>
-    public static void ClickWhen<T>(this IRenderedComponent<T> cut, Func<IElement> find) where T : IComponent
+    /// <summary>Waits until find gives an element and no spinner covers the page, then clicks it; find and click run
+    /// together on the renderer's thread, so a render in between can't take the element away.</summary>
+    public static void ClickWhen<T>(this IRenderedComponent<T> cut, Func<IElement> find) where T : IComponent =>
+        cut.ActWhen(() =>
+        {
+            var element = find();
+            if (element == null || cut.FindAll(".e-spinner-pane").Count > 0)
+                return false;
+            element.Click();
+            return true;
+        });
+
+    private static void ActWhen<T>(this IRenderedComponent<T> cut, Func<bool> act) where T : IComponent
     {
-        cut.WaitForAssertion(() => Assert.True(find() != null && cut.FindAll(".e-spinner-pane").Count == 0), Wait);
-        cut.InvokeAsync(() => find().Click()).GetAwaiter().GetResult();
+        var deadline = DateTime.Now + Wait;
+        while (!cut.InvokeAsync(act).GetAwaiter().GetResult())
+        {
+            Assert.True(DateTime.Now < deadline, "nothing to act on");
+            Thread.Sleep(20);
+        }
     }
 
     /// <summary>Clicks the enabled button with this text.</summary>
     public static void Tap<T>(this IRenderedComponent<T> cut, string text) where T : IComponent =>
         cut.ClickWhen(() => cut.FindAll("button").FirstOrDefault(b => b.TextContent.Trim() == text && !b.HasAttribute("disabled")));
 
-    public static void Type<T>(this IRenderedComponent<T> cut, string placeholder, string value) where T : IComponent
-    {
-        cut.WaitForAssertion(() => cut.Find($"input[placeholder='{placeholder}']"), Wait);
-        cut.InvokeAsync(() => cut.Find($"input[placeholder='{placeholder}']").Input(value)).GetAwaiter().GetResult();
-    }
+    public static void Type<T>(this IRenderedComponent<T> cut, string placeholder, string value) where T : IComponent =>
+        cut.ActWhen(() =>
+        {
+            var input = cut.FindAll($"input[placeholder='{placeholder}']").FirstOrDefault();
+            input?.Input(value);
+            return input != null;
+        });
 
     /// <summary>The value of the summary row with this key.</summary>
     public static string Row<T>(this IRenderedComponent<T> cut, string key) where T : IComponent =>

@@ -16,7 +16,7 @@ public class LanguageTests
         cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("button"), b => b.TextContent == "Weiter"), PlainUi.Wait);
         Assert.Contains("Persönliche Daten", cut.Markup);
         PlainUi.OpenSelect(cut, "Leistung");
-        Assert.Equal(["Reisepass", "Anmeldung", "Fahrzeugzulassung"], cut.FindAll(".wheel-item").Select(x => x.TextContent));
+        cut.WaitForAssertion(() => Assert.Equal(["Reisepass", "Anmeldung", "Fahrzeugzulassung"], cut.FindAll(".wheel-item").Select(x => x.TextContent)), PlainUi.Wait);
         Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "blazorCulture.set" && (string)i.Arguments[0] == "de");
     }
 }
