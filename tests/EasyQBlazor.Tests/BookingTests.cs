@@ -138,11 +138,7 @@ public class BookingTests
         if (enabled)
             cut.Type(field, value);
 
-        cut.WaitForAssertion(() =>
-        {
-            Assert.Equal(message == null ? [] : [message], cut.FindAll(".validation-message").Select(x => x.TextContent));
-            Assert.Equal(message != null, cut.FindAll("button").Single(b => b.TextContent == "Next").HasAttribute("disabled"));
-        }, PlainUi.Wait);
+        cut.ShowsOnly(message, "Next");
     }
 }
 
@@ -196,6 +192,14 @@ internal static class PlainUi
             input?.Input(value);
             return input != null;
         });
+
+    /// <summary>The form shows this validation message alone (none when null), and the button is disabled while it does.</summary>
+    public static void ShowsOnly<T>(this IRenderedComponent<T> cut, string message, string button) where T : IComponent =>
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Equal(message == null ? [] : [message], cut.FindAll(".validation-message").Select(x => x.TextContent));
+            Assert.Equal(message != null, cut.FindAll("button").Single(b => b.TextContent == button).HasAttribute("disabled"));
+        }, Wait);
 
     /// <summary>The value of the summary row with this key.</summary>
     public static string Row<T>(this IRenderedComponent<T> cut, string key) where T : IComponent =>

@@ -72,11 +72,7 @@ public class EticketTests
         if (enabled)
             cut.Type(field, value);
 
-        cut.WaitForAssertion(() =>
-        {
-            Assert.Equal(message == null ? [] : [message], cut.FindAll(".validation-message").Select(x => x.TextContent));
-            Assert.Equal(message != null, cut.FindAll("button").Single(b => b.TextContent == "Get your e-Ticket").HasAttribute("disabled"));
-        }, PlainUi.Wait);
+        cut.ShowsOnly(message, "Get your e-Ticket");
     }
 
     [Fact]
