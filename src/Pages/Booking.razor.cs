@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
+using System.Globalization;
 using System.Linq.Expressions;
 using CDSBooking.Api.Dto.Booking;
 using EasyQBlazor.Components.Pridatro;
@@ -137,7 +138,7 @@ public class Booking : BaseComponent
         if (Lang != null)
         {
             await _translate.LoadLanguage(Lang);
-            
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(Lang);
         }
 
         _stateService.NoSummaryPage = NoSummaryPage;
