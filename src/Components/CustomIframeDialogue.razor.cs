@@ -22,9 +22,9 @@ public class CustomIframeDialogue : BaseComponent
         builder.AddAttribute(2, "Height", "80vh");
         builder.AddAttribute(3, "IsModal", true);
         builder.AddAttribute(4, "Visible", IsVisible);
-        // Two-way binding keeps IsVisible in step when the dialog closes itself, but this path
-        // does not notify the parent through IsVisibleChanged.
-        builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => IsVisible = value));
+        // Two-way binding keeps IsVisible in step when the dialog closes itself, and the parent
+        // is notified through IsVisibleChanged.
+        builder.AddAttribute(5, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { IsVisible = value; await IsVisibleChanged.InvokeAsync(value); }));
         builder.AddAttribute(6, "ChildContent", (RenderFragment)(childBuilder =>
         {
             childBuilder.OpenComponent<DialogTemplates>(7);

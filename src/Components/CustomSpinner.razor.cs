@@ -34,9 +34,14 @@ public class CustomSpinner : BaseComponent
 
     protected override void OnInitialized()
     {
-        // Re-renders whenever the shared loading flag changes; the handler is never removed, so
-        // the state service holds on to the component after disposal.
+        // Re-renders whenever the shared loading flag changes; the handler is removed in Dispose.
         _stateService.IsLoadingChanged += StateHasChanged;
+    }
+
+    public override void Dispose()
+    {
+        _stateService.IsLoadingChanged -= StateHasChanged;
+        base.Dispose();
     }
 
     [Inject] private IWareHouseApi _wareHouseApi { get; set; }

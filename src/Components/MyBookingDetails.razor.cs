@@ -51,10 +51,10 @@ namespace EasyQBlazor.Components
         public EventCallback<string> RefreshAndShowPopup { get; set; }
 
         /// <summary>
-        /// Runs once per component instance. No matching ids gives an empty string, which hides the
-        /// special-demands row.
+        /// Runs for every Model the parent passes. No matching ids gives an empty string, which
+        /// hides the special-demands row.
         /// </summary>
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             var a = _stateService.BookingSpecials.Where(x => Model.SpecialDemandIds.Contains(x.Id));
             Model.SpecialDemands = string.Join(",", a.Select(x => x.Name));

@@ -226,8 +226,9 @@ public class Booking : BaseComponent
         _bookingModel.ClerkName = _clerks.FirstOrDefault(x => x.Id == _bookingModel.ClerkId)?.Name;
         _bookingModel.ServiceName = _services.FirstOrDefault(x => x.Id == _bookingModel.ServiceId)?.Name;
         _bookingModel.FreeDays = await _bookingApi.GetFreeDays(Id, _bookingModel.ServiceId, _bookingModel.ClerkId, DateTime.Now.ToString("yyyyMMdd"));
-        // The Selected flags live on the shared specials list. The names below are joined from
-        // every flagged entry, not only from this booking's ids.
+        // The Selected flags live on the shared specials list, so flags left from an earlier
+        // booking are cleared before this booking's ids are marked.
+        _stateService.BookingSpecials.ForEach(x => x.Selected = false);
         foreach (var specialId in _bookingModel.SpecialDemandIds)
         {
             var toggleSpecial = _stateService.BookingSpecials.FirstOrDefault(x => x.Id == specialId);
@@ -337,13 +338,16 @@ public class Booking : BaseComponent
 
         // In service-first mode the clerk list depends on the service, so the old clerk is
         // cleared. When the service offers clerk selection, free days are not loaded here but when
-        // a clerk is picked.
+        // a clerk is picked, so the earlier service's date, time and free days are cleared.
         if (_serviceClerkSelectOrder == 0)
         {
             _bookingModel.ClerkId = 0;
             _bookingModel.ClerkName = string.Empty;
             if (_bookingModel.SelectedService.ShowClerkSelectionOnBooking)
             {
+                _bookingModel.Date = DateTime.MinValue;
+                _bookingModel.Time = null;
+                _bookingModel.FreeDays = new();
                 await GetClerks(service.Id);
                 return;
             }

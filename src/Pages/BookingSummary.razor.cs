@@ -326,8 +326,7 @@ namespace EasyQBlazor.Pages
             {
                 // When no summary page is wanted, the booking is saved straight away during
                 // initialization, without the captcha or terms checks. _toastRef is assigned only
-                // once the first render has run, so an exception here reaches the catch in
-                // SaveClick while _toastRef is still null.
+                // once the first render has run, so an exception before that shows no message.
                 await SaveClick();
             }
 
@@ -380,7 +379,7 @@ namespace EasyQBlazor.Pages
         /// Called from the Save button and also from OnInitializedAsync when the summary page is
         /// skipped. The loading flag is set before the try and cleared after the catch, so it is
         /// reset on success and on any exception the catch handles. Any exception is reported in
-        /// the toast instead of being thrown to the renderer.
+        /// the toast, once it has rendered, instead of being thrown to the renderer.
         /// </summary>
         private async Task SaveClick()
         {
@@ -402,9 +401,8 @@ namespace EasyQBlazor.Pages
                 }
 
                 // This check looks for the literal "SpecialDemands", while the render tree checks
-                // BookingFields values by name. The call runs before the Id > 0 check below, so it
-                // also runs when the result carries no valid Id.
-                if (_stateService.EnabledBookingFields.Value.Contains("SpecialDemands"))
+                // BookingFields values by name. Specials are sent only for a result with a valid Id.
+                if (_stateService.EnabledBookingFields.Value.Contains("SpecialDemands") && bookingResult.Id > 0)
                 {
                     await AddSpecialDemands(bookingResult.Id);
                 }
@@ -414,11 +412,11 @@ namespace EasyQBlazor.Pages
                 if (bookingResult.Id > 0)
                 {
                     // Browser storage holds every booking made from this browser as one list under
-                    // the "bookings" key. Each save appends to that list, so modifying a booking
-                    // adds a second entry rather than replacing the first.
+                    // the "bookings" key. A modified booking replaces its earlier entry.
                     if (await _localStorage.ContainKeyAsync("bookings"))
                     {
                         var bookings = await _localStorage.GetItemAsync<List<MainframeBooking>>("bookings");
+                        bookings.RemoveAll(x => x.Id == bookingResult.Id);
                         bookings.Add(bookingResult);
                         await _localStorage.SetItemAsync<List<MainframeBooking>>("bookings", bookings);
                     }
@@ -434,9 +432,13 @@ namespace EasyQBlazor.Pages
             catch (Exception ex)
             {
                 // The exception message is used as a key for the localizer, so server messages
-                // that have translation entries are shown translated.
-                _toastRef.Content = _translate[ex.Message];
-                await _toastRef.ShowAsync();
+                // that have translation entries are shown translated. Before the first render
+                // there is no toast to show it in.
+                if (_toastRef != null)
+                {
+                    _toastRef.Content = _translate[ex.Message];
+                    await _toastRef.ShowAsync();
+                }
             }
 
             _stateService.IsLoading = false;

@@ -98,7 +98,7 @@ namespace EasyQBlazor.Pages
                         // Only the first rendered card is pre-expanded, and only when exactly one
                         // booking is visible. With two or more visible bookings this is always
                         // false.
-                        builder.AddAttribute(13, "IsOpened", _myBookings.Where(x => x.Activated == 1 || _openedFromEmail).Count() == 1 && _myBookings.First() == booking);
+                        builder.AddAttribute(13, "IsOpened", _myBookings.Where(x => x.Activated == 1 || _openedFromEmail).Count() == 1 && _myBookings.First(x => x.Activated == 1 || _openedFromEmail) == booking);
                         builder.AddAttribute(14, "ClientId", ClientId);
                         builder.AddAttribute(15, "RefreshAndShowPopup", EventCallback.Factory.Create<string>(this, ShowPopup));
                         builder.AddAttribute(16, "Model", booking);
@@ -144,40 +144,45 @@ namespace EasyQBlazor.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            // The loading flag is cleared only after every await below finishes. If one of them
-            // throws, the flag stays set.
+            // The loading flag is cleared after every await below finishes, and also when one of
+            // them throws.
             _stateService.IsLoading = true;
- 
-            if(ClientId != null)
+            try
             {
-                _myBookings = await _bookingApi.GetBookings(ClientId);
-
-                var savedBookings = await _localStorage.GetItemAsync<List<MainframeBooking>>("bookings");
-                if(savedBookings == null)
+                if(ClientId != null)
                 {
-                    savedBookings = new List<MainframeBooking>();
-                }
+                    _myBookings = await _bookingApi.GetBookings(ClientId);
 
-                // The link's bookings are merged into local storage by Id, so reopening the same
-                // link adds no duplicates. Expired entries are not pruned on this path.
-                foreach(var booking in _myBookings)
-                {
-                    if (!savedBookings.Any(x => x.Id == booking.Id))
+                    var savedBookings = await _localStorage.GetItemAsync<List<MainframeBooking>>("bookings");
+                    if(savedBookings == null)
                     {
-                        savedBookings.Add(booking); 
+                        savedBookings = new List<MainframeBooking>();
                     }
+
+                    // The link's bookings are merged into local storage by Id, so reopening the same
+                    // link adds no duplicates. Expired entries are not pruned on this path.
+                    foreach(var booking in _myBookings)
+                    {
+                        if (!savedBookings.Any(x => x.Id == booking.Id))
+                        {
+                            savedBookings.Add(booking); 
+                        }
+                    }
+
+                    await _localStorage.SetItemAsync("bookings", savedBookings);
+                }
+                else
+                {
+                    await GetBookingsForClient();
                 }
 
-                await _localStorage.SetItemAsync("bookings", savedBookings);
+                // Special demands are loaded on both paths, after the bookings.
+                _stateService.BookingSpecials = await _bookingApi.GetSpecialDemands();
             }
-            else
+            finally
             {
-                await GetBookingsForClient();
+                _stateService.IsLoading = false;
             }
-
-            // Special demands are loaded on both paths, after the bookings.
-            _stateService.BookingSpecials = await _bookingApi.GetSpecialDemands();
-            _stateService.IsLoading = false;
         }
 
         private async Task GetBookingsForClient()

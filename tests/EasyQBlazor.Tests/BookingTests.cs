@@ -28,6 +28,13 @@ public class BookingTests
         var summary = ctx.Render<BookingSummary>();
         summary.PassSummary("1");
         Assert.True(summary.FindAll("button").Single(b => b.TextContent == "Save").HasAttribute("disabled"));
+        // Terms closed from the dialog's own close icon open again from the link.
+        summary.ClickWhen(() => summary.Find(".custom-checkbox a"));
+        summary.ClickWhen(() => summary.Find(".e-dlg-closeicon-btn"));
+        Assert.Empty(summary.FindAll("iframe"));
+        summary.ClickWhen(() => summary.Find(".custom-checkbox a"));
+        Assert.Single(summary.FindAll("iframe"));
+        summary.ClickWhen(() => summary.Find(".e-dlg-closeicon-btn"));
         summary.Type("CAPTCHA", summary.Find(".captcha-digits").TextContent);
         summary.Tap("Save");
 
@@ -70,6 +77,19 @@ public class BookingTests
         summary.WaitForAssertion(() => Assert.Contains(Assert.Single(ctx.Store.Bookings).Data.BookingCode, summary.Find(".e-dialog").TextContent), PlainUi.Wait);
         summary.Tap("OK");
         Assert.EndsWith("/booking/1?backMode=1&noSummaryPage=true", ctx.Uri());
+    }
+
+    [Fact]
+    public void Switching_to_a_service_with_clerk_selection_clears_date_and_time()
+    {
+        using var ctx = new AppTestContext();
+        var cut = ctx.Render<Booking>(p => p.Add(x => x.Id, 1));
+        ctx.FillBooking(cut);
+        ctx.Pick(cut, "Service", 0);
+
+        cut.WaitForAssertion(() => Assert.Contains(cut.FindAll(".custom-select-button"), b => b.TextContent == "Passport"), PlainUi.Wait);
+        Assert.DoesNotContain(cut.FindAll(".custom-select-button"), b => b.TextContent == "08:00");
+        Assert.True(cut.FindAll("button").Single(b => b.TextContent == "Next").HasAttribute("disabled"));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using CDS.CommonClasses.Data;
 using CDSBooking.Api.Dto.Booking;
 using CDSBooking.Api.Dto.Warehouse;
 using EasyQBlazor.Components.Pridatro;
+using EasyQBlazor.Interfaces;
 using EasyQBlazor.Pages;
 using EasyQBlazor.Pages.Pridatro;
 using Microsoft.AspNetCore.Components;
@@ -58,7 +59,15 @@ public class PridatroTests
 
         await Press(cut, "Next");
         Assert.EndsWith("/booking-summary", Uri(ctx));
-        await Press(ctx.Render<BookingSummary>(), "Book the date");
+        var summary = ctx.Render<BookingSummary>();
+        // A slot taken meanwhile (one booking a clerk) fails the save and leaves no spinner; the next try saves.
+        var slot = DateTime.ParseExact(when, "yyyy. MM. dd. HH:mm", null).ToString("s");
+        foreach (var clerk in ctx.Store.Seed.Clerks.Where(c => c.BranchId == 3))
+            ctx.Store.Save(new CreateBooking { BranchId = 3, ServiceId = 6, LanguageId = 1, EmailAddress = $"{clerk.Id}@example.org", BookingTime = slot }, false);
+        await Press(summary, "Book the date");
+        Assert.False(ctx.Services.GetRequiredService<IStateService>().IsLoading);
+        ctx.Store.Bookings.Clear();
+        await Press(summary, "Book the date");
 
         var booking = Assert.Single(ctx.Store.Bookings).Data;
         Assert.Equal((3, 6, "driver@example.org", when), (booking.BranchId, booking.ServiceId, booking.Email,

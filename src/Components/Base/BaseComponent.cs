@@ -12,7 +12,7 @@ namespace EasyQBlazor.Components.Base;
 /// Base for components needing the shared services; injected members are private, so the razor
 /// markup in derived components reaches them by name.
 /// </summary>
-public class BaseComponent : ComponentBase
+public class BaseComponent : ComponentBase, IDisposable
 {
   [Inject] private IWareHouseApi _wareHouseApi { get; set; }
   [Inject] private IETicketApi _eticketApi { get; set; }
@@ -44,5 +44,10 @@ public class BaseComponent : ComponentBase
   private void ReRender()
   {
     StateHasChanged();
+  }
+
+  public virtual void Dispose()
+  {
+    _translate.LanguageChanged -= ReRender;
   }
 }

@@ -45,4 +45,10 @@ public class BaseInputComponent : InputText
   {
     StateHasChanged();
   }
+
+  protected override void Dispose(bool disposing)
+  {
+    _translate.LanguageChanged -= ReRender;
+    base.Dispose(disposing);
+  }
 }

@@ -62,9 +62,9 @@ public class EticketPopup : BaseComponent
         builder.AddAttribute(3, "MinHeight", "500px");
         builder.AddAttribute(4, "IsModal", true);
         builder.AddAttribute(5, "Visible", IsVisible);
-        // Closing from inside the dialog updates only the local value. IsVisibleChanged is not
-        // raised, so the parent's value is unchanged.
-        builder.AddAttribute(6, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => { IsVisible = value; }));
+        // Closing from inside the dialog updates the local value and raises IsVisibleChanged, so
+        // the parent's value follows.
+        builder.AddAttribute(6, "VisibleChanged", EventCallback.Factory.Create<bool>(this, async value => { IsVisible = value; await IsVisibleChanged.InvokeAsync(value); }));
         // The dialog body is built in a separate fragment, with BuildDialogContent supplied as the
         // template's Content.
         builder.AddAttribute(7, "ChildContent", (RenderFragment)(dialogBuilder =>

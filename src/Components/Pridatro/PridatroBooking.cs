@@ -680,7 +680,8 @@ public class PridatroBooking : BaseComponent
                 var ms = new System.IO.MemoryStream();
                 // The 20,000,000-byte cap matches the uploader's MaxFileSize; a bigger stream
                 // makes OpenReadStream throw and the file is left out.
-                await file.File.OpenReadStream(20000000).CopyToAsync(ms);
+                await using var stream = file.File.OpenReadStream(20000000);
+                await stream.CopyToAsync(ms);
             
                 _deliveryNotes.DeliveryNotes.Add(new PridatroBookingDeliveryNote()
                 {
@@ -699,9 +700,8 @@ public class PridatroBooking : BaseComponent
     {
         foreach (var removedFile in args.FilesData)
         {
-            // A removed file is matched to a stored note only by its byte length. When two notes
-            // have the same size, the first one in the list is removed.
-            var fileData = _deliveryNotes.DeliveryNotes.FirstOrDefault(x => x.Data.Length == removedFile.Size);
+            // A removed file is matched to a stored note by its name and byte length.
+            var fileData = _deliveryNotes.DeliveryNotes.FirstOrDefault(x => x.Name == removedFile.Name && x.Data.Length == removedFile.Size);
 
             if (fileData != null)
                 _deliveryNotes.DeliveryNotes.Remove(fileData);

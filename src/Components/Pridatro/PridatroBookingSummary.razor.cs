@@ -273,51 +273,54 @@ namespace EasyQBlazor.Components.Pridatro
         private async Task SaveClick()
         {
             var booking = GetCurrentBooking();
-            // This shows the spinner until the end of the method. If any awaited call throws,
-            // IsLoading is never reset.
+            // This shows the spinner until the end of the method, and the finally hides it again
+            // when an awaited call throws.
             _stateService.IsLoading = true;
-
-            MainframeBooking bookingResult;
-
-            // An Id of 0 marks a new booking. Any other Id modifies the existing booking with that
-            // Id.
-            if (booking.Id == 0) bookingResult = await CreateBooking(booking);
-            else bookingResult = await ModifyBooking(booking);
-
-            // This runs even when the returned Id is not positive. In that case the booking data
-            // is sent with that Id.
-            var booking_data = GetBookingData(bookingResult);
-            await AddBookingData(booking_data);
-
-            // Only a positive Id counts as success. Otherwise no files are uploaded, nothing is
-            // stored and no popup appears.
-            if (bookingResult.Id > 0)
+            try
             {
-                if (_stateService.CurrentPridatroBookingDeliveryNotes.DeliveryNotes.Any())
-                    await _wareHouseApi.AddFiles(bookingResult.ClientId, bookingResult.Id, _stateService.CurrentPridatroBookingDeliveryNotes.DeliveryNotes);
+                MainframeBooking bookingResult;
 
-                // The stored list only grows here. A booking that is modified is added again, so
-                // it is not replaced.
-                if (await _localStorage.ContainKeyAsync("bookings"))
-                {
-                    var bookings = await _localStorage.GetItemAsync<List<MainframeBooking>>("bookings");
-                    bookings.Add(bookingResult);
-                    await _localStorage.SetItemAsync("bookings", bookings);
-                }
-                else
-                {
-                    await _localStorage.SetItemAsync("bookings",
-                    new List<MainframeBooking>() { bookingResult }
-                    );
-                }
+                // An Id of 0 marks a new booking. Any other Id modifies the existing booking with that
+                // Id.
+                if (booking.Id == 0) bookingResult = await CreateBooking(booking);
+                else bookingResult = await ModifyBooking(booking);
 
-                // Assigning the result and making the popup visible together cause the next render
-                // to show the ticket for this booking.
-                _bookingResult = bookingResult;
-                _popupVisible = true;
+                // The booking data is sent only for a positive Id.
+                var booking_data = GetBookingData(bookingResult);
+                if (bookingResult.Id > 0) await AddBookingData(booking_data);
+
+                // Only a positive Id counts as success. Otherwise no files are uploaded, nothing is
+                // stored and no popup appears.
+                if (bookingResult.Id > 0)
+                {
+                    if (_stateService.CurrentPridatroBookingDeliveryNotes.DeliveryNotes.Any())
+                        await _wareHouseApi.AddFiles(bookingResult.ClientId, bookingResult.Id, _stateService.CurrentPridatroBookingDeliveryNotes.DeliveryNotes);
+
+                    // A booking that is modified replaces its earlier entry in the stored list.
+                    if (await _localStorage.ContainKeyAsync("bookings"))
+                    {
+                        var bookings = await _localStorage.GetItemAsync<List<MainframeBooking>>("bookings");
+                        bookings.RemoveAll(x => x.Id == bookingResult.Id);
+                        bookings.Add(bookingResult);
+                        await _localStorage.SetItemAsync("bookings", bookings);
+                    }
+                    else
+                    {
+                        await _localStorage.SetItemAsync("bookings",
+                        new List<MainframeBooking>() { bookingResult }
+                        );
+                    }
+
+                    // Assigning the result and making the popup visible together cause the next render
+                    // to show the ticket for this booking.
+                    _bookingResult = bookingResult;
+                    _popupVisible = true;
+                }
             }
-
-            _stateService.IsLoading = false;
+            finally
+            {
+                _stateService.IsLoading = false;
+            }
         }
 
         /// <summary>

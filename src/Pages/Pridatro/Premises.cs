@@ -98,8 +98,8 @@ namespace EasyQBlazor.Pages.Pridatro
                 // The file is expected at privacypolicy/<ShortId>.pdf relative to the app base,
                 // e.g. ShortId "en" gives "./privacypolicy/en.pdf".
                 var response = await _httpClient.GetAsync("./privacypolicy/" + language.ShortId + ".pdf");
-                // The response status is not checked, so an error response body would be saved as
-                // the PDF.
+                // An error status throws here, so an error response body is never saved as the PDF.
+                response.EnsureSuccessStatusCode();
                 var bytes = await response.Content.ReadAsByteArrayAsync();
                 // The bytes travel to the JS saveAsFile function as Base64, under the translated
                 // file name "Privacy notice.pdf".
