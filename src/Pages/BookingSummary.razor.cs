@@ -10,7 +10,6 @@ using EasyQBlazor.Components.Base;
 using EasyQBlazor.Interfaces;
 using EasyQBlazor.Models;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.CompilerServices;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Configuration;
 using Microsoft.JSInterop;
@@ -57,252 +56,252 @@ namespace EasyQBlazor.Pages
         private MainframeBooking _bookingResult = new MainframeBooking();
         private bool _popupVisible = false;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // The whole page is replaced by PridatroBookingSummary when isPridatro is set. None of
             // the captcha, terms, save or popup markup below is rendered in that case.
             if (!_config.GetValue<bool>("isPridatro"))
             {
-                __builder.OpenElement(0, "div");
-                __builder.AddAttribute(1, "class", "d-flex flex-fill flex-column fadeInAnimation");
-                __builder.OpenComponent<CustomSpinner>(2);
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(3, "\r\n        ");
-                __builder.OpenComponent<Header>(4);
-                __builder.AddAttribute(5, "ChildContent", (RenderFragment)((__builder2) =>
+                builder.OpenElement(0, "div");
+                builder.AddAttribute(1, "class", "d-flex flex-fill flex-column fadeInAnimation");
+                builder.OpenComponent<CustomSpinner>(2);
+                builder.CloseComponent();
+                builder.AddMarkupContent(3, "\r\n        ");
+                builder.OpenComponent<Header>(4);
+                builder.AddAttribute(5, "ChildContent", (RenderFragment)(headerBuilder =>
                 {
-                    __builder2.OpenComponent<BackButton>(6);
-                    __builder2.AddAttribute(7, "OnClick", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(GoToAction))));
-                    __builder2.AddAttribute(8, "Text", RuntimeHelpers.TypeCheck<string>(_translate["Booking"]));
-                    __builder2.CloseComponent();
-                    __builder2.AddMarkupContent(9, "\r\n            ");
-                    __builder2.OpenComponent<LanguageSelector>(10);
-                    __builder2.CloseComponent();
+                    headerBuilder.OpenComponent<BackButton>(6);
+                    headerBuilder.AddAttribute(7, "OnClick", EventCallback.Factory.Create(this, GoToAction));
+                    headerBuilder.AddAttribute(8, "Text", _translate["Booking"]);
+                    headerBuilder.CloseComponent();
+                    headerBuilder.AddMarkupContent(9, "\r\n            ");
+                    headerBuilder.OpenComponent<LanguageSelector>(10);
+                    headerBuilder.CloseComponent();
                 }));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(11, "\r\n        ");
-                __builder.OpenElement(12, "div");
+                builder.CloseComponent();
+                builder.AddMarkupContent(11, "\r\n        ");
+                builder.OpenElement(12, "div");
                 // The IsEvvanix layout centres the content and limits each block to half width on
                 // medium screens. It also changes the order of the buttons further down.
-                __builder.AddAttribute(13, "class", "d-flex flex-column flex-fill " + (_stateService.IsEvvanix ? "align-items-center" : "") + " m-4");
-                __builder.OpenElement(14, "div");
-                __builder.AddAttribute(15, "class", "d-flex flex-column " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
-                __builder.OpenElement(16, "div");
-                __builder.AddAttribute(17, "class", "fw-bold mb-3");
-                __builder.AddAttribute(18, "style", "font-size:24px;color:var(--booking-summary-subtitle-text-color)");
-                __builder.AddContent(19, _translate["Personal Data"]);
-                __builder.CloseElement();
+                builder.AddAttribute(13, "class", "d-flex flex-column flex-fill " + (_stateService.IsEvvanix ? "align-items-center" : "") + " m-4");
+                builder.OpenElement(14, "div");
+                builder.AddAttribute(15, "class", "d-flex flex-column " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
+                builder.OpenElement(16, "div");
+                builder.AddAttribute(17, "class", "fw-bold mb-3");
+                builder.AddAttribute(18, "style", "font-size:24px;color:var(--booking-summary-subtitle-text-color)");
+                builder.AddContent(19, _translate["Personal Data"]);
+                builder.CloseElement();
                 // Each personal field row appears only if its name is in the enabled booking
                 // fields setting. E-mail has no such check, so it is always shown.
                 if (_enabledBookingFields.Value.Contains(BookingFields.LastName.ToString()))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(20);
-                    __builder.AddAttribute(21, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Last Name"]));
-                    __builder.AddAttribute(22, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.LastName));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(20);
+                    builder.AddAttribute(21, "Key", _translate["Last Name"]);
+                    builder.AddAttribute(22, "Value", _stateService.CurrentBookingModel.LastName);
+                    builder.CloseComponent();
                 }
                 if (_enabledBookingFields.Value.Contains(BookingFields.FirstName.ToString()))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(23);
-                    __builder.AddAttribute(24, "Key", RuntimeHelpers.TypeCheck<string>(_translate["First Name"]));
-                    __builder.AddAttribute(25, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.FirstName));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(23);
+                    builder.AddAttribute(24, "Key", _translate["First Name"]);
+                    builder.AddAttribute(25, "Value", _stateService.CurrentBookingModel.FirstName);
+                    builder.CloseComponent();
                 }
-                __builder.OpenComponent<BookingSummaryRow>(26);
-                __builder.AddAttribute(27, "Key", RuntimeHelpers.TypeCheck<string>(_translate["E-mail"]));
-                __builder.AddAttribute(28, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.EmailAddress));
-                __builder.CloseComponent();
+                builder.OpenComponent<BookingSummaryRow>(26);
+                builder.AddAttribute(27, "Key", _translate["E-mail"]);
+                builder.AddAttribute(28, "Value", _stateService.CurrentBookingModel.EmailAddress);
+                builder.CloseComponent();
                 if (_enabledBookingFields.Value.Contains(BookingFields.PhoneNumber.ToString()))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(29);
-                    __builder.AddAttribute(30, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Phone"]));
-                    __builder.AddAttribute(31, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.PhoneNumber));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(29);
+                    builder.AddAttribute(30, "Key", _translate["Phone"]);
+                    builder.AddAttribute(31, "Value", _stateService.CurrentBookingModel.PhoneNumber);
+                    builder.CloseComponent();
                 }
                 if (_enabledBookingFields.Value.Contains(BookingFields.Note.ToString()))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(32);
-                    __builder.AddAttribute(33, "Key", RuntimeHelpers.TypeCheck<string>(_translate["NoteSummary"]));
-                    __builder.AddAttribute(34, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.Note));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(32);
+                    builder.AddAttribute(33, "Key", _translate["NoteSummary"]);
+                    builder.AddAttribute(34, "Value", _stateService.CurrentBookingModel.Note);
+                    builder.CloseComponent();
                 }
                 // Special demands and the clerk are shown only when the model has a non-empty
                 // value, whatever the field settings say.
                 if (!string.IsNullOrEmpty(_stateService.CurrentBookingModel.SpecialDemands))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(35);
-                    __builder.AddAttribute(36, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Special"]));
-                    __builder.AddAttribute(37, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.SpecialDemands));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(35);
+                    builder.AddAttribute(36, "Key", _translate["Special"]);
+                    builder.AddAttribute(37, "Value", _stateService.CurrentBookingModel.SpecialDemands);
+                    builder.CloseComponent();
                 }
-                __builder.CloseElement();
-                __builder.AddMarkupContent(38, "\r\n            ");
-                __builder.OpenElement(39, "div");
-                __builder.AddAttribute(40, "class", "d-flex flex-column " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
-                __builder.OpenElement(41, "div");
-                __builder.AddAttribute(42, "class", "fw-bold mb-3 mt-2");
-                __builder.AddAttribute(43, "style", "font-size:24px;color:var(--booking-summary-subtitle-text-color)");
-                __builder.AddContent(44, _translate["Booking Data"]);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(45, "\r\n                ");
-                __builder.OpenElement(46, "div");
-                __builder.AddAttribute(47, "class", "mb-3");
-                __builder.OpenElement(48, "div");
-                __builder.AddAttribute(49, "class", "fw-bold");
-                __builder.AddAttribute(50, "style", "color:var(--booking-current-branch-name-color)");
-                __builder.AddContent(51, _stateService.CurrentBranch?.Name);
-                __builder.CloseElement();
-                __builder.AddMarkupContent(52, "\r\n                    ");
-                __builder.OpenElement(53, "div");
-                __builder.AddAttribute(54, "style", "color:var(--booking-current-branch-address-color)");
-                __builder.AddContent(55, _stateService.CurrentBranch?.Address);
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.AddMarkupContent(56, "\r\n                ");
-                __builder.OpenComponent<BookingSummaryRow>(57);
-                __builder.AddAttribute(58, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Service"]));
-                __builder.AddAttribute(59, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.ServiceName));
-                __builder.CloseComponent();
+                builder.CloseElement();
+                builder.AddMarkupContent(38, "\r\n            ");
+                builder.OpenElement(39, "div");
+                builder.AddAttribute(40, "class", "d-flex flex-column " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
+                builder.OpenElement(41, "div");
+                builder.AddAttribute(42, "class", "fw-bold mb-3 mt-2");
+                builder.AddAttribute(43, "style", "font-size:24px;color:var(--booking-summary-subtitle-text-color)");
+                builder.AddContent(44, _translate["Booking Data"]);
+                builder.CloseElement();
+                builder.AddMarkupContent(45, "\r\n                ");
+                builder.OpenElement(46, "div");
+                builder.AddAttribute(47, "class", "mb-3");
+                builder.OpenElement(48, "div");
+                builder.AddAttribute(49, "class", "fw-bold");
+                builder.AddAttribute(50, "style", "color:var(--booking-current-branch-name-color)");
+                builder.AddContent(51, _stateService.CurrentBranch?.Name);
+                builder.CloseElement();
+                builder.AddMarkupContent(52, "\r\n                    ");
+                builder.OpenElement(53, "div");
+                builder.AddAttribute(54, "style", "color:var(--booking-current-branch-address-color)");
+                builder.AddContent(55, _stateService.CurrentBranch?.Address);
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.AddMarkupContent(56, "\r\n                ");
+                builder.OpenComponent<BookingSummaryRow>(57);
+                builder.AddAttribute(58, "Key", _translate["Service"]);
+                builder.AddAttribute(59, "Value", _stateService.CurrentBookingModel.ServiceName);
+                builder.CloseComponent();
                 if (!string.IsNullOrEmpty(_stateService.CurrentBookingModel.ClerkName))
                 {
-                    __builder.OpenComponent<BookingSummaryRow>(60);
-                    __builder.AddAttribute(61, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Clerk"]));
-                    __builder.AddAttribute(62, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.ClerkName));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<BookingSummaryRow>(60);
+                    builder.AddAttribute(61, "Key", _translate["Clerk"]);
+                    builder.AddAttribute(62, "Value", _stateService.CurrentBookingModel.ClerkName);
+                    builder.CloseComponent();
                 }
-                __builder.OpenComponent<BookingSummaryRow>(63);
-                __builder.AddAttribute(64, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Date"]));
+                builder.OpenComponent<BookingSummaryRow>(63);
+                builder.AddAttribute(64, "Key", _translate["Date"]);
                 // The date uses the current culture for month and day names. The fixed pattern
                 // puts the year first with dots, for example "2024. March 05., Tuesday".
-                __builder.AddAttribute(65, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.Date.ToString("yyyy. MMMM dd., dddd", CultureInfo.CurrentCulture)));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(66, "\r\n                ");
-                __builder.OpenComponent<BookingSummaryRow>(67);
-                __builder.AddAttribute(68, "Key", RuntimeHelpers.TypeCheck<string>(_translate["Time"]));
-                __builder.AddAttribute(69, "Value", RuntimeHelpers.TypeCheck<string>(_stateService.CurrentBookingModel.Time));
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.AddAttribute(65, "Value", _stateService.CurrentBookingModel.Date.ToString("yyyy. MMMM dd., dddd", CultureInfo.CurrentCulture));
+                builder.CloseComponent();
+                builder.AddMarkupContent(66, "\r\n                ");
+                builder.OpenComponent<BookingSummaryRow>(67);
+                builder.AddAttribute(68, "Key", _translate["Time"]);
+                builder.AddAttribute(69, "Value", _stateService.CurrentBookingModel.Time);
+                builder.CloseComponent();
+                builder.CloseElement();
                 // When the captcha is enabled, the Save button stays disabled until _captchaResult
                 // equals _captcha (see IsNextButtonDisabled).
                 if (_config.GetValue<bool>("isCaptchaEnabled"))
                 {
-                    __builder.OpenElement(70, "div");
-                    __builder.AddAttribute(71, "class", "d-flex flex-column");
-                    __builder.AddMarkupContent(72, "<div class=\"fw-bold mb-3\" style=\"font-size:24px;color:var(--booking-summary-subtitle-text-color)\">Captcha</div>\r\n                    ");
-                    __builder.OpenComponent<DNTCaptcha.Blazor.DntInputCaptcha>(73);
-                    __builder.AddAttribute(74, "Language", RuntimeHelpers.TypeCheck<DNTCaptcha.Blazor.NumberToWordLanguage>(DNTCaptcha.Blazor.NumberToWordLanguage.English));
-                    __builder.AddAttribute(75, "DisplayMode", RuntimeHelpers.TypeCheck<DNTCaptcha.Blazor.DisplayMode>(DNTCaptcha.Blazor.DisplayMode.ShowDigits));
-                    __builder.AddAttribute(76, "RandomCirclesCount", RuntimeHelpers.TypeCheck<int>(2));
-                    __builder.AddAttribute(77, "RandomLinesCount", RuntimeHelpers.TypeCheck<int>(2));
-                    __builder.AddAttribute(78, "AllowThousandsSeparators", RuntimeHelpers.TypeCheck<bool>(false));
-                    __builder.AddAttribute(79, "ShowRefreshButton", true);
-                    __builder.AddAttribute(80, "RefreshButtonClass", "oi oi-reload captcha-reload");
-                    __builder.AddAttribute(81, "FontSize", RuntimeHelpers.TypeCheck<int>(28));
-                    __builder.AddAttribute(82, "Padding", RuntimeHelpers.TypeCheck<int>(20));
-                    __builder.AddAttribute(83, "Value", RuntimeHelpers.TypeCheck<string>(_captcha));
+                    builder.OpenElement(70, "div");
+                    builder.AddAttribute(71, "class", "d-flex flex-column");
+                    builder.AddMarkupContent(72, "<div class=\"fw-bold mb-3\" style=\"font-size:24px;color:var(--booking-summary-subtitle-text-color)\">Captcha</div>\r\n                    ");
+                    builder.OpenComponent<DNTCaptcha.Blazor.DntInputCaptcha>(73);
+                    builder.AddAttribute(74, "Language", DNTCaptcha.Blazor.NumberToWordLanguage.English);
+                    builder.AddAttribute(75, "DisplayMode", DNTCaptcha.Blazor.DisplayMode.ShowDigits);
+                    builder.AddAttribute(76, "RandomCirclesCount", 2);
+                    builder.AddAttribute(77, "RandomLinesCount", 2);
+                    builder.AddAttribute(78, "AllowThousandsSeparators", false);
+                    builder.AddAttribute(79, "ShowRefreshButton", true);
+                    builder.AddAttribute(80, "RefreshButtonClass", "oi oi-reload captcha-reload");
+                    builder.AddAttribute(81, "FontSize", 28);
+                    builder.AddAttribute(82, "Padding", 20);
+                    builder.AddAttribute(83, "Value", _captcha);
                     // This holds the value bound from DntInputCaptcha, which is what the typed
                     // answer is compared with.
-                    __builder.AddAttribute(84, "ValueChanged", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _captcha = __value, _captcha))));
-                    __builder.CloseComponent();
-                    __builder.AddMarkupContent(85, "\r\n                    ");
-                    __builder.OpenElement(86, "div");
-                    __builder.AddAttribute(87, "class", "mt-2");
-                    __builder.OpenComponent<CustomInput>(88);
-                    __builder.AddAttribute(89, "placeholder", RuntimeHelpers.TypeCheck<object>(_translate["CAPTCHA"]));
-                    __builder.AddAttribute(90, "Value", RuntimeHelpers.TypeCheck<string>(_captchaResult));
-                    __builder.AddAttribute(91, "ValueChanged", RuntimeHelpers.TypeCheck<EventCallback<string>>(EventCallback.Factory.Create<string>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _captchaResult = __value, _captchaResult))));
-                    __builder.AddAttribute(92, "ValueExpression", RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<Func<string>>>((() => _captchaResult)));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
-                    __builder.CloseElement();
+                    builder.AddAttribute(84, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _captcha = value));
+                    builder.CloseComponent();
+                    builder.AddMarkupContent(85, "\r\n                    ");
+                    builder.OpenElement(86, "div");
+                    builder.AddAttribute(87, "class", "mt-2");
+                    builder.OpenComponent<CustomInput>(88);
+                    builder.AddAttribute(89, "placeholder", _translate["CAPTCHA"]);
+                    builder.AddAttribute(90, "Value", _captchaResult);
+                    builder.AddAttribute(91, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _captchaResult = value));
+                    builder.AddAttribute(92, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => _captchaResult));
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.CloseElement();
                 }
                 if (_config.GetValue<bool>("isTermsAndConditionsEnabled"))
                 {
-                    __builder.OpenElement(93, "div");
-                    __builder.AddAttribute(94, "class", "d-flex m-3 " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
-                    __builder.AddAttribute(95, "style", "position:relative");
-                    __builder.OpenComponent<CustomCheckBox>(96);
-                    __builder.AddAttribute(97, "Text", RuntimeHelpers.TypeCheck<string>(_translate["Accept terms and conditions"]));
-                    __builder.AddAttribute(98, "IsChecked", RuntimeHelpers.TypeCheck<bool>(_isTermsConditionsAccepted));
-                    __builder.AddAttribute(99, "IsCheckedChanged", RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _isTermsConditionsAccepted = __value, _isTermsConditionsAccepted))));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.OpenElement(93, "div");
+                    builder.AddAttribute(94, "class", "d-flex m-3 " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
+                    builder.AddAttribute(95, "style", "position:relative");
+                    builder.OpenComponent<CustomCheckBox>(96);
+                    builder.AddAttribute(97, "Text", _translate["Accept terms and conditions"]);
+                    builder.AddAttribute(98, "IsChecked", _isTermsConditionsAccepted);
+                    builder.AddAttribute(99, "IsCheckedChanged", EventCallback.Factory.Create<bool>(this, value => _isTermsConditionsAccepted = value));
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
-                __builder.OpenElement(100, "div");
-                __builder.AddAttribute(101, "class", "mt-3 " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
+                builder.OpenElement(100, "div");
+                builder.AddAttribute(101, "class", "mt-3 " + (_stateService.IsEvvanix ? "col-12 col-md-6" : ""));
                 if (_stateService.IsEvvanix)
                 {
-                    __builder.OpenElement(102, "div");
-                    __builder.AddAttribute(103, "class", "mb-2");
-                    __builder.OpenComponent<CustomButton>(104);
-                    __builder.AddAttribute(105, "IsOrangeButton", RuntimeHelpers.TypeCheck<bool>(false));
-                    __builder.AddAttribute(106, "OnClick", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(GoToAction))));
-                    __builder.AddAttribute(107, "Text", RuntimeHelpers.TypeCheck<string>(_translate["ModifySummary"]));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(108, "\r\n                    ");
-                    __builder.OpenElement(109, "div");
-                    __builder.AddAttribute(110, "class", "mb-2");
-                    __builder.OpenComponent<CustomButton>(111);
-                    __builder.AddAttribute(112, "OnClick", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Func<Task>(SaveClick))));
+                    builder.OpenElement(102, "div");
+                    builder.AddAttribute(103, "class", "mb-2");
+                    builder.OpenComponent<CustomButton>(104);
+                    builder.AddAttribute(105, "IsOrangeButton", false);
+                    builder.AddAttribute(106, "OnClick", EventCallback.Factory.Create(this, GoToAction));
+                    builder.AddAttribute(107, "Text", _translate["ModifySummary"]);
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(108, "\r\n                    ");
+                    builder.OpenElement(109, "div");
+                    builder.AddAttribute(110, "class", "mb-2");
+                    builder.OpenComponent<CustomButton>(111);
+                    builder.AddAttribute(112, "OnClick", EventCallback.Factory.Create(this, SaveClick));
                     // Disabled is worked out again on each render. Typing into the bound inputs
                     // triggers a re-render, which updates this state.
-                    __builder.AddAttribute(113, "Disabled", RuntimeHelpers.TypeCheck<bool>(IsNextButtonDisabled()));
-                    __builder.AddAttribute(114, "Text", RuntimeHelpers.TypeCheck<string>(_translate["Save"]));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.AddAttribute(113, "Disabled", IsNextButtonDisabled());
+                    builder.AddAttribute(114, "Text", _translate["Save"]);
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
                 else
                 {
-                    __builder.OpenElement(115, "div");
-                    __builder.AddAttribute(116, "class", "mb-2");
-                    __builder.OpenComponent<CustomButton>(117);
-                    __builder.AddAttribute(118, "OnClick", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Func<Task>(SaveClick))));
-                    __builder.AddAttribute(119, "Disabled", RuntimeHelpers.TypeCheck<bool>(IsNextButtonDisabled()));
-                    __builder.AddAttribute(120, "Text", RuntimeHelpers.TypeCheck<string>(_translate["Save"]));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
-                    __builder.AddMarkupContent(121, "\r\n                    ");
-                    __builder.OpenElement(122, "div");
-                    __builder.AddAttribute(123, "class", "mb-2");
-                    __builder.OpenComponent<CustomButton>(124);
-                    __builder.AddAttribute(125, "OnClick", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(GoToAction))));
-                    __builder.AddAttribute(126, "Text", RuntimeHelpers.TypeCheck<string>(_translate["ModifySummary"]));
-                    __builder.CloseComponent();
-                    __builder.CloseElement();
+                    builder.OpenElement(115, "div");
+                    builder.AddAttribute(116, "class", "mb-2");
+                    builder.OpenComponent<CustomButton>(117);
+                    builder.AddAttribute(118, "OnClick", EventCallback.Factory.Create(this, SaveClick));
+                    builder.AddAttribute(119, "Disabled", IsNextButtonDisabled());
+                    builder.AddAttribute(120, "Text", _translate["Save"]);
+                    builder.CloseComponent();
+                    builder.CloseElement();
+                    builder.AddMarkupContent(121, "\r\n                    ");
+                    builder.OpenElement(122, "div");
+                    builder.AddAttribute(123, "class", "mb-2");
+                    builder.OpenComponent<CustomButton>(124);
+                    builder.AddAttribute(125, "OnClick", EventCallback.Factory.Create(this, GoToAction));
+                    builder.AddAttribute(126, "Text", _translate["ModifySummary"]);
+                    builder.CloseComponent();
+                    builder.CloseElement();
                 }
-                __builder.CloseElement();
-                __builder.CloseElement();
-                __builder.AddMarkupContent(127, "\r\n        ");
-                __builder.OpenComponent<BookingTicketPopup>(128);
+                builder.CloseElement();
+                builder.CloseElement();
+                builder.AddMarkupContent(127, "\r\n        ");
+                builder.OpenComponent<BookingTicketPopup>(128);
                 // The popup gets the booking result only after a successful save. Before that it
                 // holds an empty MainframeBooking.
-                __builder.AddAttribute(129, "BookingResult", RuntimeHelpers.TypeCheck<MainframeBooking>(_bookingResult));
-                __builder.AddAttribute(130, "OnConfirm", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, new System.Action(NavigateToPageAfterBooking))));
-                __builder.AddAttribute(131, "IsVisible", RuntimeHelpers.TypeCheck<bool>(_popupVisible));
-                __builder.AddAttribute(132, "IsVisibleChanged", RuntimeHelpers.TypeCheck<EventCallback<bool>>(EventCallback.Factory.Create<bool>(this, RuntimeHelpers.CreateInferredEventCallback(this, __value => _popupVisible = __value, _popupVisible))));
-                __builder.CloseComponent();
-                __builder.AddMarkupContent(133, "\r\n        ");
-                __builder.OpenComponent<SfToast>(134);
-                __builder.AddAttribute(135, "ID", "toast_default");
-                __builder.AddAttribute(136, "Title", "Info");
-                __builder.AddAttribute(137, "Timeout", RuntimeHelpers.TypeCheck<int>(5000));
-                __builder.AddAttribute(138, "ChildContent", (RenderFragment)((__builder2) =>
+                builder.AddAttribute(129, "BookingResult", _bookingResult);
+                builder.AddAttribute(130, "OnConfirm", EventCallback.Factory.Create(this, NavigateToPageAfterBooking));
+                builder.AddAttribute(131, "IsVisible", _popupVisible);
+                builder.AddAttribute(132, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => _popupVisible = value));
+                builder.CloseComponent();
+                builder.AddMarkupContent(133, "\r\n        ");
+                builder.OpenComponent<SfToast>(134);
+                builder.AddAttribute(135, "ID", "toast_default");
+                builder.AddAttribute(136, "Title", "Info");
+                builder.AddAttribute(137, "Timeout", 5000);
+                builder.AddAttribute(138, "ChildContent", (RenderFragment)(toastBuilder =>
                 {
-                    __builder2.OpenComponent<ToastPosition>(139);
-                    __builder2.AddAttribute(140, "X", "Center");
-                    __builder2.CloseComponent();
+                    toastBuilder.OpenComponent<ToastPosition>(139);
+                    toastBuilder.AddAttribute(140, "X", "Center");
+                    toastBuilder.CloseComponent();
                 }));
                 // The toast is reached only through this reference, which is assigned when it
                 // renders. The toast exists only in the non-Pridatro branch.
-                __builder.AddComponentReferenceCapture(141, (__value) => _toastRef = (SfToast)__value);
-                __builder.CloseComponent();
-                __builder.CloseElement();
+                builder.AddComponentReferenceCapture(141, value => _toastRef = (SfToast)value);
+                builder.CloseComponent();
+                builder.CloseElement();
             }
             else
             {
-                __builder.OpenComponent<PridatroBookingSummary>(142);
-                __builder.CloseComponent();
+                builder.OpenComponent<PridatroBookingSummary>(142);
+                builder.CloseComponent();
             }
         }
 

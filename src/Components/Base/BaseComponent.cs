@@ -27,7 +27,7 @@ public class BaseComponent : ComponentBase, IDisposable
   /// <summary>
   /// Left empty so derived razor components supply their own markup.
   /// </summary>
-  protected override void BuildRenderTree(RenderTreeBuilder __builder)
+  protected override void BuildRenderTree(RenderTreeBuilder builder)
   {
   }
 

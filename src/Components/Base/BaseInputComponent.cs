@@ -28,7 +28,7 @@ public class BaseInputComponent : InputText
   /// <summary>
   /// Empty override; the rendering InputText would give itself is replaced here.
   /// </summary>
-  protected override void BuildRenderTree(RenderTreeBuilder __builder)
+  protected override void BuildRenderTree(RenderTreeBuilder builder)
   {
   }
 
