@@ -40,7 +40,7 @@ namespace EasyQBlazor.Pages
         private bool _isServiceSelected => !string.IsNullOrEmpty(_eticketModel.ServiceName);
         private EditForm? _formRef;
         private List<Service> _services = new List<Service>();
-        private ETicketResult eTicketResult = new ETicketResult();
+        private ETicketResult _eticketResult = new ETicketResult();
         private SfToast? _toastRef;
         private bool _popupVisible = false;
         private bool _isTermsConditionsAccepted = false;
@@ -169,7 +169,7 @@ namespace EasyQBlazor.Pages
                     }
                     // The popup shows this result, kept separate from the local variable so it
                     // survives later renders.
-                    eTicketResult = eticketResult;
+                    _eticketResult = eticketResult;
                     _popupVisible = true;
                     // Replacing the shared model clears the form, including the chosen service,
                     // for the next ticket.
@@ -213,7 +213,7 @@ namespace EasyQBlazor.Pages
                 headerBuilder.OpenComponent<BackButton>(5);
                 // The back button returns to the map, labelled as the number-booking flow.
                 headerBuilder.AddAttribute(6, "OnClick", EventCallback.Factory.Create(this, GoToMap));
-                headerBuilder.AddAttribute(7, "Text", (string)_translate["Number booking"]);
+                headerBuilder.AddAttribute(7, "Text", _translate["Number booking"]);
                 headerBuilder.CloseComponent();
                 headerBuilder.OpenComponent<LanguageSelector>(9);
                 headerBuilder.AddAttribute(10, "OnClick", EventCallback.Factory.Create<int>(this, LanguageChanged));
@@ -229,7 +229,7 @@ namespace EasyQBlazor.Pages
                 builder.AddAttribute(12, "class", "d-flex flex-column flex-fill m-4");
 
                 builder.OpenComponent<EditForm>(13);
-                builder.AddAttribute(14, "Model", (object)_eticketModel);
+                builder.AddAttribute(14, "Model", _eticketModel);
                 builder.AddAttribute(15, "ChildContent", (RenderFragment<EditContext>)(context => formBuilder =>
                 {
                     formBuilder.OpenComponent<DataAnnotationsValidator>(16);
@@ -268,7 +268,7 @@ namespace EasyQBlazor.Pages
                         formBuilder.AddAttribute(38, "class", "mb-2");
                         formBuilder.OpenComponent<CustomInput>(39);
                         formBuilder.AddAttribute(40, "type", "tel");
-                        formBuilder.AddAttribute(41, "placeholder", (string)_translate["Phone"]);
+                        formBuilder.AddAttribute(41, "placeholder", _translate["Phone"]);
                         formBuilder.AddAttribute(42, "Value", _eticketModel.PhoneNumber);
                         formBuilder.AddAttribute(43, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _eticketModel.PhoneNumber = value));
                         // ValueExpression lets EditForm tie validation messages to the model's
@@ -287,7 +287,7 @@ namespace EasyQBlazor.Pages
                         formBuilder.AddAttribute(49, "class", "mb-2");
                         formBuilder.OpenComponent<CustomInput>(50);
                         formBuilder.AddAttribute(51, "type", "email");
-                        formBuilder.AddAttribute(52, "placeholder", (string)_translate["E-mail"]);
+                        formBuilder.AddAttribute(52, "placeholder", _translate["E-mail"]);
                         formBuilder.AddAttribute(53, "Value", _eticketModel.EmailAddress);
                         formBuilder.AddAttribute(54, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _eticketModel.EmailAddress = value));
                         formBuilder.AddAttribute(55, "ValueExpression", (System.Linq.Expressions.Expression<Func<string>>)(() => _eticketModel.EmailAddress));
@@ -307,7 +307,7 @@ namespace EasyQBlazor.Pages
                 builder.AddAttribute(62, "class", "d-flex m-3");
                 builder.AddAttribute(63, "style", "position:relative");
                 builder.OpenComponent<CustomCheckBox>(64);
-                builder.AddAttribute(65, "Text", (string)_translate["Accept terms and conditions"]);
+                builder.AddAttribute(65, "Text", _translate["Accept terms and conditions"]);
                 builder.AddAttribute(66, "IsChecked", _isTermsConditionsAccepted);
                 builder.AddAttribute(67, "IsCheckedChanged", EventCallback.Factory.Create<bool>(this, value => _isTermsConditionsAccepted = value));
                 builder.CloseComponent();
@@ -320,7 +320,7 @@ namespace EasyQBlazor.Pages
                 // input, checkbox or service changes.
                 builder.AddAttribute(72, "Disabled", !_isFormFilledOut);
                 builder.AddAttribute(73, "OnClick", EventCallback.Factory.Create(this, OnCreateEticket));
-                builder.AddAttribute(74, "Text", (string)_translate["Get your e-Ticket"]);
+                builder.AddAttribute(74, "Text", _translate["Get your e-Ticket"]);
                 builder.CloseComponent();
                 builder.CloseElement();
 
@@ -335,8 +335,8 @@ namespace EasyQBlazor.Pages
                 builder.AddAttribute(81, "PopupHeader", (RenderFragment)(headerBuilder =>
                 {
                     headerBuilder.OpenComponent<BottomPopupHeader>(82);
-                    headerBuilder.AddAttribute(83, "Title", (string)_translate["Service"]);
-                    headerBuilder.AddAttribute(84, "Description", (string)_translate["Please pick a service from the list!"]);
+                    headerBuilder.AddAttribute(83, "Title", _translate["Service"]);
+                    headerBuilder.AddAttribute(84, "Description", _translate["Please pick a service from the list!"]);
                     headerBuilder.CloseComponent();
                 }));
                 builder.AddAttribute(85, "PopupBody", (RenderFragment)(bodyBuilder =>
@@ -361,7 +361,7 @@ namespace EasyQBlazor.Pages
                 builder.CloseComponent();
 
                 builder.OpenComponent<EticketPopup>(94);
-                builder.AddAttribute(95, "EticketResult", eTicketResult);
+                builder.AddAttribute(95, "EticketResult", _eticketResult);
                 builder.AddAttribute(96, "OnConfirm", EventCallback.Factory.Create(this, () =>
                 {
                     // After confirming the ticket, navigates to the page named by the
@@ -393,8 +393,8 @@ namespace EasyQBlazor.Pages
                 builder.AddAttribute(108, "class", "d-flex flex-column flex-fill p-3 justify-content-center");
                 builder.OpenComponent<NoTicket>(109);
                 builder.AddAttribute(110, "OnClick", EventCallback.Factory.Create(this, GoToMap));
-                builder.AddAttribute(111, "Title", (string)_translate["We are sorry!"]);
-                builder.AddAttribute(112, "Description", (string)_translate["Eticket cannot be drawn"]);
+                builder.AddAttribute(111, "Title", _translate["We are sorry!"]);
+                builder.AddAttribute(112, "Description", _translate["Eticket cannot be drawn"]);
                 builder.CloseComponent();
                 builder.CloseElement();
             }

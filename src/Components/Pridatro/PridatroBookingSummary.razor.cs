@@ -132,7 +132,7 @@ namespace EasyQBlazor.Components.Pridatro
                     card.AddAttribute(52, "class", "d-flex justify-content-between border-bottom align-items-center mb-2");
                     card.AddMarkupContent(53, "<div>Bireg</div>\r\n                            ");
                     card.OpenComponent<PridatroCheckbox>(54);
-                    card.AddAttribute(55, "Value", (object)_stateService.CurrentPridatroBookingModel.HasBireg);
+                    card.AddAttribute(55, "Value", _stateService.CurrentPridatroBookingModel.HasBireg);
                     // The checkbox writes straight into the shared booking model. The change is
                     // therefore kept when the user goes back, and GetBookingData picks it up.
                     card.AddAttribute(56, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _stateService.CurrentPridatroBookingModel.HasBireg = value));
@@ -257,7 +257,7 @@ namespace EasyQBlazor.Components.Pridatro
             // Confirming the ticket leaves the booking flow entirely. It returns to the premises
             // list, not to the branch's booking form.
             builder.AddAttribute(125, "OnConfirm", EventCallback.Factory.Create(this, () => _navigationManager.NavigateTo("premises", false, false)));
-            builder.AddAttribute(126, "IsVisible", (object)_popupVisible);
+            builder.AddAttribute(126, "IsVisible", _popupVisible);
             builder.AddAttribute(127, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => _popupVisible = value));
             builder.CloseComponent();
 
