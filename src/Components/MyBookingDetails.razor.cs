@@ -56,8 +56,7 @@ namespace EasyQBlazor.Components
         /// </summary>
         protected override void OnParametersSet()
         {
-            var a = _stateService.BookingSpecials.Where(x => Model.SpecialDemandIds.Contains(x.Id));
-            Model.SpecialDemands = string.Join(",", a.Select(x => x.Name));
+            Model.SpecialDemands = string.Join(",", _stateService.BookingSpecials.Where(x => Model.SpecialDemandIds.Contains(x.Id)).Select(x => x.Name));
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -154,9 +154,8 @@ public class MyEticketDetails : BaseComponent
         {
             _ticketStatus = await _eticketApi.Status(Model.ClientHashedId, Model.Id);
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            _ = e.Message;
         }
 
         _stateService.IsLoading = false;

@@ -282,7 +282,7 @@ public class Booking : BaseComponent
     {
         // The index is not used. The date comes from _selectedDate, which the date popup updates
         // through SelectedDateChanged. A day missing from FreeDays leaves the model unchanged.
-        var selectedDay = _bookingModel.FreeDays.FirstOrDefault(x => x.DateTime.Date == _selectedDate.Date.Date);
+        var selectedDay = _bookingModel.FreeDays.FirstOrDefault(x => x.DateTime.Date == _selectedDate.Date);
         if (selectedDay is null)
         {
             return;

@@ -129,8 +129,7 @@ namespace EasyQBlazor.Pages
 
         private async Task OnCreateEticket()
         {
-            var ticket = GetCurrentEticket();
-            await CreateEticket(ticket);
+            await CreateEticket(GetCurrentEticket());
         }
 
         private CreateTicket GetCurrentEticket()

@@ -52,14 +52,12 @@ public class BookingApi: IBookingApi
 
     public async Task<MainframeBooking> Create(CreateBooking booking)
     {
-        var result = await _httpService.Post<MainframeBooking>($"{BaseUrl}/create", booking);
-        return result;
+        return await _httpService.Post<MainframeBooking>($"{BaseUrl}/create", booking);
     }
 
     public async Task<MainframeBooking> Modify(CreateBooking booking)
     {
-        var result = await _httpService.Post<MainframeBooking>($"{BaseUrl}/modify", booking);
-        return result;
+        return await _httpService.Post<MainframeBooking>($"{BaseUrl}/modify", booking);
     }
 
     /// <summary>
@@ -67,8 +65,7 @@ public class BookingApi: IBookingApi
     /// </summary>
     public async Task<DeleteResult> Delete(string clientId, int id)
     {
-        var result = await _httpService.Get<DeleteResult>($"{BaseUrl}/delete?clientId={clientId}&id={id}");
-        return result;
+        return await _httpService.Get<DeleteResult>($"{BaseUrl}/delete?clientId={clientId}&id={id}");
     }
 
     public async Task<List<Language>> GetLanguages()
@@ -99,8 +96,7 @@ public class BookingApi: IBookingApi
     
     public async Task<bool> Activate(string clientId, int id)
     {
-        var response = await _httpService.Get<bool>($"{BaseUrl}/activate?clientId={clientId}&id={id}");
-        return response;
+        return await _httpService.Get<bool>($"{BaseUrl}/activate?clientId={clientId}&id={id}");
     }
 
     public async Task<List<Branch>> GetSyriroBranches(string token)
@@ -113,8 +109,7 @@ public class BookingApi: IBookingApi
 
     public async Task<Dictionary<BookingFields, string>> GetSyriroPersonalData(string token)
     {
-        var response = await _httpService.Get<Dictionary<BookingFields, string>>("customdata/getpersonaldata?id=" + token);
-        return response;
+        return await _httpService.Get<Dictionary<BookingFields, string>>("customdata/getpersonaldata?id=" + token);
     }
 
     public async Task<List<BookingSpecialSelectModel>> GetSpecialDemands()

@@ -21,14 +21,12 @@ public  class ETicketApi: IETicketApi
 
     public async Task<ETicketResult> Create(CreateTicket ticket)
     {
-        var result = await _httpService.Post<ETicketResult>($"{BaseUrl}/create", ticket);
-        return result;
+        return await _httpService.Post<ETicketResult>($"{BaseUrl}/create", ticket);
     }
     
     public async Task<List<ETicketInfo>> List(string clientId)
     {
-        var result = await _httpService.Get<List<ETicketInfo>>($"{BaseUrl}/list?clientId={clientId}");
-        return result;
+        return await _httpService.Get<List<ETicketInfo>>($"{BaseUrl}/list?clientId={clientId}");
     }
     
     /// <summary>
@@ -53,14 +51,12 @@ public  class ETicketApi: IETicketApi
     public async Task<ResultBase> Activate(string clientId, int id, string activationCode)
     {
         // The activation code goes into the query unencoded.
-        var result = await _httpService.Get<ResultBase>($"{BaseUrl}/activate?clientId={clientId}&id={id}&activationCode={activationCode}");
-        return result;
+        return await _httpService.Get<ResultBase>($"{BaseUrl}/activate?clientId={clientId}&id={id}&activationCode={activationCode}");
     }
     
     public async Task<TicketStatusResponse> Status(string clientId, int id)
     {
-        var result = await _httpService.Get<TicketStatusResponse>($"{BaseUrl}/status?clientId={clientId}&id={id}");
-        return result;
+        return await _httpService.Get<TicketStatusResponse>($"{BaseUrl}/status?clientId={clientId}&id={id}");
     }
     
     /// <summary>
@@ -68,7 +64,6 @@ public  class ETicketApi: IETicketApi
     /// </summary>
     public async Task<List<Service>> GetServices(int branchId, int languageId)
     {
-        var result = await _httpService.Get<List<Service>>($"{BaseUrl}/services?branchId={branchId}&languageId={languageId}");
-        return result;
+        return await _httpService.Get<List<Service>>($"{BaseUrl}/services?branchId={branchId}&languageId={languageId}");
     }
 }

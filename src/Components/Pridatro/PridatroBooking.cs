@@ -61,9 +61,8 @@ public class PridatroBooking : BaseComponent
             // Validate() runs the data-annotation rules on every render and shows their messages.
             // The four popup choices are not part of the EditForm model, so each one is checked
             // separately here.
-            var isValid = _formRef.EditContext.Validate() && _isVehicleTypeSelected && _isTimeSelected && _isDateSelected &&
-                          _isGoodsSelected;
-            return isValid;
+            return _formRef.EditContext.Validate() && _isVehicleTypeSelected && _isTimeSelected && _isDateSelected &&
+                   _isGoodsSelected;
         }
     }
 
@@ -560,10 +559,8 @@ public class PridatroBooking : BaseComponent
     {
         // The free days are fetched with Id, which by this point holds the booking's branch when
         // an existing booking was loaded.
-        var freeDays = await _bookingApi.GetFreeDays(Id, _bookingModel.ServiceId, 0,
+        _freeDays = await _bookingApi.GetFreeDays(Id, _bookingModel.ServiceId, 0,
             DateTime.Now.ToString("yyyyMMdd"));
-
-        _freeDays = freeDays;
 
         // An existing booking's day may no longer be in the free list, for example if it is full
         // or in the past. In that case _freeTimes stays empty and the time popup offers nothing.
@@ -621,7 +618,7 @@ public class PridatroBooking : BaseComponent
     {
         // The popup keeps its own _selectedDate. The footer index is not used; the day is found by
         // calendar date, and a day missing from _freeDays leaves the model unchanged.
-        var freeDay = _freeDays.FirstOrDefault(x => x.DateTime.Date == _selectedDate.Date.Date);
+        var freeDay = _freeDays.FirstOrDefault(x => x.DateTime.Date == _selectedDate.Date);
 
         if (freeDay is null) return;
 

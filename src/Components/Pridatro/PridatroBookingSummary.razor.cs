@@ -286,8 +286,8 @@ namespace EasyQBlazor.Components.Pridatro
                 else bookingResult = await ModifyBooking(booking);
 
                 // The booking data is sent only for a positive Id.
-                var booking_data = GetBookingData(bookingResult);
-                if (bookingResult.Id > 0) await AddBookingData(booking_data);
+                var bookingData = GetBookingData(bookingResult);
+                if (bookingResult.Id > 0) await AddBookingData(bookingData);
 
                 // Only a positive Id counts as success. Otherwise no files are uploaded, nothing is
                 // stored and no popup appears.
@@ -333,7 +333,7 @@ namespace EasyQBlazor.Components.Pridatro
             var pridatroBooking = _stateService.CurrentPridatroBookingModel;
             var dateString = pridatroBooking.Date.ToString("yyyy-MM-dd");
 
-            var booking = new CreateBooking()
+            return new CreateBooking()
             {
                 Id = pridatroBooking.Id,
                 BookingTime = dateString + "T" + pridatroBooking.Time + ":00",
@@ -342,8 +342,6 @@ namespace EasyQBlazor.Components.Pridatro
                 EmailAddress = pridatroBooking.EmailAddress,
                 LanguageId = _stateService.CurrentLanguageId,
             };
-
-            return booking;
         }
 
         /// <summary>
@@ -354,7 +352,7 @@ namespace EasyQBlazor.Components.Pridatro
         {
             var data = _stateService.CurrentPridatroBookingModel;
 
-            var result = new BookingData()
+            return new BookingData()
             {
                 BookingId = booking.Id,
                 ClientId = booking.ClientId,
@@ -365,9 +363,6 @@ namespace EasyQBlazor.Components.Pridatro
                 PlateNumber2 = data.PlateNumber2,
                 VehicleType = data.VehicleType
             };
-
-            return result;
-
         }
 
         private async Task<MainframeBooking> CreateBooking(CreateBooking booking)
