@@ -8,8 +8,6 @@ using System.Dynamic;
 using Microsoft.Extensions.Configuration;
 using EasyQBlazor.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.JSInterop;
 using Console = System.Console;
 using System.ComponentModel.DataAnnotations;
 using System;
