@@ -87,7 +87,7 @@ namespace EasyQBlazor.Pages
                 builder.OpenElement(10, "div");
                 // Content is centered vertically only for the "no bookings" notice. A list of
                 // bookings is laid out from the top.
-                builder.AddAttribute(11, "class", "d-flex flex-column " + (_myBookings.Any(x => x.Activated == 1 || _openedFromEmail) == false ? "justify-content-center" : "") + " align-items-center flex-fill m-4");
+                builder.AddAttribute(11, "class", "d-flex flex-column " + (!_myBookings.Any(x => x.Activated == 1 || _openedFromEmail) ? "justify-content-center" : "") + " align-items-center flex-fill m-4");
                 // With a link ClientId every loaded booking is shown whatever its Activated value.
                 // Without one, only bookings with Activated == 1 are shown.
                 if (_myBookings.Any(x => x.Activated == 1 || _openedFromEmail))

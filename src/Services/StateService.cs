@@ -85,16 +85,14 @@ public class StateService: IStateService
     /// Id 0 is the unknown vehicle, listed last, so lookups by Id reach it only when no real
     /// vehicle matches.
     /// </summary>
-    public List<PridatroVehicle> PridatroVehicles { get; set; } = new List<PridatroVehicle>(
-            new List<PridatroVehicle>()
+    public List<PridatroVehicle> PridatroVehicles { get; set; } = new List<PridatroVehicle>()
             {
                 new() {Id = 1, Img = "./img/pridatro/vehicle_0.png", Text = "Van"},
                 new() {Id = 2, Img = "./img/pridatro/vehicle_1.png", Text = "Tail Lift Truck"},
                 new() {Id = 3, Img = "./img/pridatro/vehicle_2.png", Text = "Platform Truck"},
                 new() {Id = 4, Img = "./img/pridatro/vehicle_3.png", Text = "Trailer Truck"},
                 new() {Id = 0, Img = "./img/pridatro/unknown.png", Text = "Unknown"}
-            }
-        );
+            };
         
     public PridatroBookingDeliveryNotes CurrentPridatroBookingDeliveryNotes { get; set; } = new PridatroBookingDeliveryNotes();
     

@@ -68,7 +68,7 @@ namespace EasyQBlazor.Components.Pridatro
             builder.AddAttribute(2, "style", "border-radius:24px;" + selectedBorder + ";cursor:pointer");
             // Creating the callback with this as receiver makes Blazor re-render this component
             // after the click completes.
-            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(OnVehicleClick)));
+            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnVehicleClick));
 
             builder.OpenElement(4, "img");
             builder.AddAttribute(5, "class", "mb-2");
