@@ -117,8 +117,7 @@ public class Booking : BaseComponent
 
         if (Bookingsource != null)
         {
-            int _bookingsource = int.Parse(Bookingsource);
-            _stateService.BookingSource = _bookingsource;
+            _stateService.BookingSource = int.Parse(Bookingsource);
         }
 
         // A modification link carries no branch route value, so Id is taken from the matched

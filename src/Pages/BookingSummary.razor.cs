@@ -366,7 +366,7 @@ namespace EasyQBlazor.Pages
                 res = true;
             }
 
-            if ((_config.GetValue<bool>("isTermsAndConditionsEnabled") && !_isTermsConditionsAccepted))
+            if (_config.GetValue<bool>("isTermsAndConditionsEnabled") && !_isTermsConditionsAccepted)
             {
                 res = true;
             }
