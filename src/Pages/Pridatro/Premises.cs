@@ -6,7 +6,6 @@ using EasyQBlazor.Interfaces;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
-using Console = System.Console;
 using EasyQBlazor.Enums;
 using EasyQBlazor.Models;
 using System.Web;

@@ -8,7 +8,6 @@ using System.Dynamic;
 using Microsoft.Extensions.Configuration;
 using EasyQBlazor.Components;
 using Microsoft.AspNetCore.Components.Forms;
-using Console = System.Console;
 using System.ComponentModel.DataAnnotations;
 using System;
 
